@@ -83,7 +83,7 @@ public class Announcer : MonoBehaviour
         m_message = GetComponent<GameText>();
         if (m_message != null)
         {
-            if (m_message.GetTextType() == GameText.Type.UI)
+            if (m_message.GetTextType() == GameText.TextType.UI)
             {
                 m_messageUiText = GetComponent<Text>();
             }

@@ -56,6 +56,12 @@ public class Game : MonoBehaviour
     public const int knCelebrationFlagNewChallenge = 1 << 1;
     public const int knCelebrationFlagHighScore = 1 << 2;
     public const int knCelebrationFlagObjective = 1 << 3;
+    public static class CannonTriggerType
+    {
+        public const int Announcement = knCelebrationFlagAnnouncement;
+        public const int ChallengeProgress = knCelebrationFlagObjective;
+        public const int ChallengeComplete = knCelebrationFlagNewChallenge;
+    }
     [SerializeField]
     private bool m_bAllowAnnouncementCelebration;
     [SerializeField]
@@ -87,6 +93,11 @@ public class Game : MonoBehaviour
     static Game s_instance = null;
     static UserData[] s_userData = new UserData[k_nMaxUsers];
     static int s_nUiLevel = 0;
+    public static class UiLevel
+    {
+        public const int Full = 0;
+        public const int Minimal = 1;
+    }
     static float s_fVolume = 0.8f;
     static float s_fMusicVolume = 1.0f;
     static bool s_bIsVFXOn = true;

@@ -389,6 +389,7 @@ public class GameCamera : MonoBehaviour
     public enum Mode
     {
         FlyIn,
-        Game
+        Game,
+        CameraLocked
     }
 }
