@@ -537,6 +537,10 @@ public class GameOverHud : MonoBehaviour
 
     public void SetGameOverMessage(string message)
 	{
+        if (m_message != null)
+        {
+            m_message.text = message;
+        }
 	}
 
     void UpdateWorldButtonPositions()

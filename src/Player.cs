@@ -1108,6 +1108,9 @@ public class Player : MonoBehaviour {
             m_fExplosionTime = 0.001f;
         }
 
+        if (GameOverHud.GetInstance() != null) {
+            GameOverHud.GetInstance().SetGameOverMessage(message);
+        }
         Game.GetInstance().OnRunEnd();
     }
 
