@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// One start of the game as the example host starts it: a fresh player, its own data folder and
+/// seed, the example's scenes, frames stepped with input.
+/// </summary>
+public sealed class Session : IDisposable
+{
+	public const float k_fFrame = 1.0f / 60.0f;
+
+	public readonly List<string> Lines = new List<string>();
+	public readonly string DataPath;
+
+	public Session(int nSeed = 1, string dataPath = null, bool bSignInFails = false)
+	{
+		Host.Reset();
+		DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(DataPath);
+		Host.SetDataPath(DataPath);
+		Host.SetSeed(nSeed);
+		Host.SetScreen(1080, 1920);
+		Host.SignInFails = bSignInFails;
+		Game.SetUiLevel(Game.UiLevel.Full);
+		ChallengeManager.SetRank(0);
+		Host.Printed += Lines.Add;
+		Scenes.Register();
+		Host.LoadScene("Startup");
+	}
+
+	public Game Game { get { return Game.GetInstance(); } }
+	public Player Player { get { return Game.GetInstance().GetPlayer(); } }
+	public string SaveFile { get { return Path.Combine(DataPath, "sd.bin"); } }
+
+	public void Run(float fSeconds)
+	{
+		for (float t = 0.0f; t < fSeconds; t += k_fFrame)
+		{
+			Host.Step(k_fFrame);
+		}
+	}
+
+	/// <summary>
+	/// Runs until the condition holds, failing after the given seconds.
+	/// </summary>
+	public void RunUntil(Func<bool> condition, float fSeconds, string what)
+	{
+		for (float t = 0.0f; t < fSeconds; t += k_fFrame)
+		{
+			if (condition())
+			{
+				return;
+			}
+			Host.Step(k_fFrame);
+		}
+		Assert.Fail("not within " + fSeconds + " s: " + what);
+	}
+
+	/// <summary>
+	/// Starts the game and runs the fly-in to its end.
+	/// </summary>
+	public Session FlyIn()
+	{
+		RunUntil(() => Game != null && Game.GetGameCamera().GetMode() == GameCamera.Mode.Game, 6.0f, "fly-in");
+		Run(0.1f);
+		return this;
+	}
+
+	public void Tap(float x, float y)
+	{
+		Run(0.1f);
+		Host.MouseDown(x, y);
+		Run(0.1f);
+		Host.MouseUp();
+		Run(0.1f);
+	}
+
+	public void Hold(KeyCode key, float fSeconds)
+	{
+		Host.KeyDown(key);
+		Run(fSeconds);
+		Host.KeyUp(key);
+		Run(k_fFrame);
+	}
+
+	public void Click(string name)
+	{
+		GameObject target = Runner.FindUi(name);
+		Assert.True(target != null, "no UI object " + name);
+		Host.PointerDown(target);
+		Host.PointerUp(target);
+		Host.PointerClick(target);
+	}
+
+	/// <summary>
+	/// Taps the screen's centre, which looks onto the ground, and runs until the run has started.
+	/// </summary>
+	public void PlaceVehicle()
+	{
+		Tap(540, 900);
+		RunUntil(() => Player.GetState() == Player.State.Running, 1.0f, "run start");
+	}
+
+	public T Find<T>(string name) where T : Component
+	{
+		return Host.Live<T>().Find(c => c.name == name);
+	}
+
+	public void Dispose()
+	{
+		Host.Printed -= Lines.Add;
+		Assert.Empty(Host.Exceptions);
+	}
+}
