@@ -906,18 +906,18 @@ public class Game : MonoBehaviour
 
                 if (m_player.GetScore() >= 15000.0f)
                 {
-                    GameAchievements.IncrementAchievement("ACHIEVEMENT_ID_AMAZING_RACER", 1, true);
+                    GameAchievements.IncrementAchievement("CggIqfT4wBIQAhAI", 1, true);
                 }
                 if (ChallengeManager.GetRank() >= 15)
                 {
-                    GameAchievements.IncrementAchievement("ACHIEVEMENT_ID_CHAMPION_RACER", 1, true);
+                    GameAchievements.IncrementAchievement("CggIqfT4wBIQAhAJ", 1, true);
                 }
             }
             else
             {
                 InitialiseRunInfo();
             }
-            GameAchievements.IncrementAchievement("ACHIEVEMENT_ID_TEN_HILLS", 1, true);
+            GameAchievements.IncrementAchievement("CggIqfT4wBIQAhAF", 1, true);
             GameAchievements.OnRunEnd();
         }
         // Cleared every time, so calling OnRunEnd again without a new OnRunStart does not save,

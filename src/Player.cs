@@ -1201,7 +1201,7 @@ public class Player : MonoBehaviour {
 
         m_fMonsterTime = fTime;
         if (m_fMonsterTime > 0.0f && m_fFlyTime > 0.0f) {
-            GameAchievements.IncrementAchievement("ACHIEVEMENT_ID_PLACEHOLDER", 1, true);
+            GameAchievements.IncrementAchievement("CggIqfT4wBIQAhAH", 1, true);
         }
     }
 
@@ -1212,7 +1212,7 @@ public class Player : MonoBehaviour {
 
         m_fMonsterTime += fTime;
         if (m_fMonsterTime > 0.0f && m_fFlyTime > 0.0f) {
-            GameAchievements.IncrementAchievement("ACHIEVEMENT_ID_PLACEHOLDER", 1, true);
+            GameAchievements.IncrementAchievement("CggIqfT4wBIQAhAH", 1, true);
         }
     }
 
@@ -1222,7 +1222,7 @@ public class Player : MonoBehaviour {
         }
 
         if (m_fMonsterTime > 0.0f && m_fFlyTime > 0.0f) {
-            GameAchievements.IncrementAchievement("ACHIEVEMENT_ID_PLACEHOLDER", 1, true);
+            GameAchievements.IncrementAchievement("CggIqfT4wBIQAhAH", 1, true);
         }
     }
 
@@ -1230,7 +1230,7 @@ public class Player : MonoBehaviour {
         m_fFlyTime += fTime;
 
         if (m_fMonsterTime > 0.0f && m_fFlyTime > 0.0f) {
-            GameAchievements.IncrementAchievement("ACHIEVEMENT_ID_PLACEHOLDER", 1, true);
+            GameAchievements.IncrementAchievement("CggIqfT4wBIQAhAH", 1, true);
         }
     }
 
