@@ -162,6 +162,7 @@ namespace UnityEngine
 			Input.s_mouseHeld = false;
 			Time.timeScale = 1.0f;
 			Time.s_fixedAccumulator = 0.0f;
+			Time.s_time = 0.0f;
 			PlayerPrefs.s_strings.Clear();
 			Application.s_quit = false;
 			s_exceptions.Clear();

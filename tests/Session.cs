@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -20,17 +21,80 @@ public sealed class Session : IDisposable
 	public Session(int nSeed = 1, string dataPath = null, bool bSignInFails = false)
 	{
 		Host.Reset();
+		FreshStatics();
 		DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(DataPath);
 		Host.SetDataPath(DataPath);
 		Host.SetSeed(nSeed);
 		Host.SetScreen(1080, 1920);
 		Host.SignInFails = bSignInFails;
-		Game.SetUiLevel(Game.UiLevel.Full);
-		ChallengeManager.SetRank(0);
 		Host.Printed += Lines.Add;
 		Scenes.Register();
 		Host.LoadScene("Startup");
+	}
+
+	static List<(FieldInfo field, object value)> s_statics;
+
+	/// <summary>
+	/// A fresh process: every static of the game's classes back to the value it started with.
+	/// </summary>
+	static void FreshStatics()
+	{
+		if (s_statics == null)
+		{
+			s_statics = new List<(FieldInfo, object)>();
+			foreach (Type type in typeof(Game).Assembly.GetTypes())
+			{
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				{
+					if (!field.IsLiteral && !field.IsInitOnly)
+					{
+						s_statics.Add((field, Copy(field.GetValue(null))));
+					}
+				}
+			}
+		}
+		foreach ((FieldInfo field, object value) in s_statics)
+		{
+			field.SetValue(null, Copy(value));
+		}
+	}
+
+	// A deep copy of the game's own data; engine objects and strings are shared.
+	static object Copy(object value)
+	{
+		if (value == null || value is string || value is UnityEngine.Object || value.GetType().IsPrimitive || value.GetType().IsEnum)
+		{
+			return value;
+		}
+		if (value is Array array)
+		{
+			Array copy = (Array)array.Clone();
+			for (int i = 0; i < copy.Length; i++)
+			{
+				copy.SetValue(Copy(array.GetValue(i)), i);
+			}
+			return copy;
+		}
+		if (value is System.Collections.IList list && value.GetType().IsGenericType)
+		{
+			System.Collections.IList copy = (System.Collections.IList)Activator.CreateInstance(value.GetType());
+			foreach (object item in list)
+			{
+				copy.Add(Copy(item));
+			}
+			return copy;
+		}
+		if (value.GetType().Assembly != typeof(Game).Assembly)
+		{
+			return value;
+		}
+		object clone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+		foreach (FieldInfo field in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+		{
+			field.SetValue(clone, Copy(field.GetValue(value)));
+		}
+		return clone;
 	}
 
 	public Game Game { get { return Game.GetInstance(); } }

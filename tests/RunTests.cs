@@ -1,0 +1,127 @@
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Jobs 1 to 3: start-up and fly-in, placing the vehicle and driving a run, crash and game over.
+public class RunTests
+{
+	/// <summary>
+	/// The world's own pooled instance of an object, on the hazard layer, set on the ground straight
+	/// ahead of the vehicle.
+	/// </summary>
+	public static GameObject ObstacleAhead(Session session, int nWorldInfoId, float fDistance)
+	{
+		GameObject obstacle = session.Game.GetWorld().GetObjectInstance(nWorldInfoId);
+		obstacle.layer = Game.knLayerObjects;
+		Vector3 position = session.Player.GetPosition();
+		Vector3 up = new Vector3(0, position.y, position.z).normalized;
+		Vector3 forward = Vector3.Cross(Vector3.right, up);
+		Assert.True(Physics.Raycast(position + forward * fDistance + up * 2.0f, -up, out RaycastHit ground, 10.0f, Game.knLayerTerrainMask));
+		obstacle.transform.position = ground.point;
+		obstacle.transform.rotation = Quaternion.LookRotation(forward, up);
+		return obstacle;
+	}
+
+	[Fact]
+	public void StartUpFliesInAndAsksToPlaceTheVehicle()
+	{
+		using Session session = new Session(5);
+		session.Run(0.1f);
+		Assert.Contains("Scene loaded: game", session.Lines);
+		Assert.Contains("Unity IAP: initialised, 3 products", session.Lines);
+		Assert.Equal(new[] { "world_grass", "world_water", "world_sand" }, Iap.s_iapList);
+		Assert.False(string.IsNullOrEmpty(session.Game.GetWorld().GetWorldInfo().GetIAP()));
+		Assert.NotNull(session.Player);
+		Assert.True(session.Game.m_musicSource.isPlaying);
+		Assert.Equal(GameCamera.Mode.FlyIn, session.Game.GetGameCamera().GetMode());
+		Assert.False(session.Find<Text>("Continue").gameObject.activeInHierarchy);
+
+		session.FlyIn();
+		Assert.InRange(Time.time, 3.0f, 3.4f);
+		Assert.True(Host.PlayGamesActive);
+		Assert.True(Host.SignedIn);
+		Assert.Equal("Control Tips", session.Find<Text>("MessageTitle").text);
+		Assert.True(session.Find<Text>("Continue").gameObject.activeInHierarchy);
+		Assert.Equal("TAP TO PLACE VEHICLE", session.Find<Text>("Continue").text);
+		Assert.True(File.Exists(session.SaveFile));
+	}
+
+	[Fact]
+	public void ControlTipsShowOnlyUntilSaved()
+	{
+		string data;
+		using (Session first = new Session(2))
+		{
+			data = first.DataPath;
+			first.FlyIn();
+			Assert.True(GameHud.GetInstance().GetMessageBox().IsOpen());
+			Game.GetUserData().Save();
+		}
+		using Session second = new Session(2, data);
+		second.FlyIn();
+		Assert.False(GameHud.GetInstance().GetMessageBox().IsOpen());
+	}
+
+	[Fact]
+	public void TapPlacesTheVehicleAndTheRunScoresWhileSteering()
+	{
+		using Session session = new Session(4);
+		session.FlyIn();
+		session.Click("Other");
+		Ray ray = Camera.main.ScreenPointToRay(new Vector3(540, 900, 0));
+		Assert.True(Physics.Raycast(ray, out RaycastHit ground, 1000.0f, Game.knLayerTerrainMask));
+		session.PlaceVehicle();
+		session.Run(0.3f);
+		Assert.InRange((session.Player.GetPosition() - ground.point).magnitude, 0.0f, 1.5f);
+		Assert.Contains("Everyplay: recording started", session.Lines);
+		Assert.False(GameOverHud.GetInstance().gameObject.activeSelf);
+
+		session.Run(2.0f);
+		Text score = session.Find<Text>("Score");
+		Assert.True(score.enabled);
+		int nScore = int.Parse(score.text);
+		float x = session.Player.GetPosition().x;
+		session.Hold(KeyCode.A, 1.0f);
+		Assert.True(session.Player.GetPosition().x < x - 0.1f, "steered left");
+		x = session.Player.GetPosition().x;
+		session.Hold(KeyCode.D, 1.5f);
+		Assert.True(session.Player.GetPosition().x > x + 0.1f, "steered right");
+		Assert.Equal(Player.State.Running, session.Player.GetState());
+		Assert.True(int.Parse(score.text) > nScore);
+		Vector3 up = session.Player.GetPosition();
+		Assert.InRange(new Vector3(0, up.y, up.z).magnitude, Scenes.k_fWorldRadius - 0.5f, Scenes.k_fWorldRadius + 1.0f);
+	}
+
+	[Fact]
+	public void HeadOnHitCrashesAndTheGameOverCountsDownToAWorldReset()
+	{
+		using Session session = new Session(3);
+		session.FlyIn();
+		session.Click("Other");
+		session.PlaceVehicle();
+		session.Run(2.0f);
+		ObstacleAhead(session, 0, 1.5f);
+		session.RunUntil(() => session.Player.GetState() == Player.State.Crashed, 3.0f, "crash");
+		int nScore = (int)session.Player.GetScore();
+		Assert.Equal("Stuck!", session.Find<Text>("GameOverMessage").text);
+		Assert.True(GameOverHud.GetInstance().gameObject.activeSelf);
+		session.RunUntil(() => session.Player.IsExploded(), 1.0f, "explosion");
+
+		// The hi-score is kept, saved, shown and posted; so is the rank.
+		Assert.Equal(nScore, Game.GetUserData().GetHiScore());
+		Assert.Equal("HiScore " + nScore, session.Find<Text>("HiScore").text);
+		Assert.Equal(nScore, Host.LeaderboardScores[session.Game.GetWorld().GetWorldInfo().GetLeaderboard()]);
+		UserData saved = new UserData();
+		saved.Initialise();
+		saved.Load();
+		Assert.Equal(nScore, saved.GetHiScore());
+
+		Text prompt = session.Find<Text>("Continue");
+		session.RunUntil(() => prompt.gameObject.activeInHierarchy && prompt.text.Contains("Reset World in 5"), 90.0f, "countdown");
+		Assert.True(session.Game.GetWorldMesh().GetObjectCount() > 0);
+		session.RunUntil(() => prompt.text.Contains("Reset World in 1"), 4.5f, "countdown to 1");
+		session.RunUntil(() => prompt.text == "TAP TO PLACE VEHICLE", 1.5f, "reset");
+		Assert.Equal(0, session.Game.GetWorldMesh().GetObjectCount());
+	}
+}
