@@ -1,0 +1,46 @@
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+
+// Job 10: purchases and restore, against a store that never takes payment.
+public class ShopTests
+{
+	[Fact]
+	public void RestoreButtonChecksEveryStoredReceiptAndSaysItIsComplete()
+	{
+		using Session session = new Session(3);
+		session.FlyIn();
+		session.Click("Other");
+		Assert.Equal(PurchaseProcessingResult.Complete, Host.DeliverPurchase("world_grass", "receipt-grass"));
+		Assert.False(Iap.IsPurchased("world_grass"));
+		Game.GetUserData().AddIAP("world_water", true);
+
+		session.Click("menu_button");
+		session.Click("Restore");
+		Assert.Equal("Purchase Restore", session.Find<Text>("MessageTitle").text);
+		Assert.Equal("Restoring of purchase information complete.", session.Find<Text>("MessageText").text);
+		UserData saved = new UserData();
+		saved.Initialise();
+		saved.Load();
+		foreach (string id in Iap.s_iapList)
+		{
+			Assert.False(Game.GetUserData().HasIAP(id), id);
+			Assert.False(saved.HasIAP(id), id);
+		}
+		Assert.False(Iap.HasAnyPurchases());
+	}
+
+	[Fact]
+	public void PurchaseIsAnsweredUnpaidAndUnlocksNothing()
+	{
+		using Session session = new Session(3);
+		session.FlyIn();
+		session.Click("Other");
+		Iap.PurchaseItem("world_water");
+		Assert.Contains("Unity IAP: purchase of world_water failed (PurchasingUnavailable)", session.Lines);
+		Assert.False(Iap.IsPurchased("world_water"));
+		Assert.False(Game.GetUserData().HasAnyIAP());
+		Assert.False(GameHud.GetInstance().GetMessageBox().IsOpen());
+	}
+}
