@@ -154,6 +154,7 @@ namespace UnityEngine
 			}
 			Engine.ProcessDestroys();
 			Engine.s_coroutines.Clear();
+			Engine.s_nextFrame.Clear();
 			Engine.s_assets.Clear();
 			Engine.s_scenes.Clear();
 			Engine.s_pendingScene = null;

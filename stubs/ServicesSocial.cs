@@ -119,18 +119,18 @@ namespace GooglePlayGames
 
 		public bool authenticated { get { return s_signedIn; } }
 
+		/// <summary>
+		/// Answered on the next frame, as a sign-in service answers later rather than within the
+		/// call.
+		/// </summary>
 		public void Authenticate(Action<bool> callback)
 		{
-			if (Host.SignInFails)
+			Engine.s_nextFrame.Add(() =>
 			{
-				s_signedIn = false;
-				Host.Report("Play Games: sign-in failed");
-				callback?.Invoke(false);
-				return;
-			}
-			s_signedIn = true;
-			Host.Report("Play Games: signed in");
-			callback?.Invoke(true);
+				s_signedIn = !Host.SignInFails;
+				Host.Report(s_signedIn ? "Play Games: signed in" : "Play Games: sign-in failed");
+				callback?.Invoke(s_signedIn);
+			});
 		}
 
 		public void ReportScore(long score, string board, Action<bool> callback)

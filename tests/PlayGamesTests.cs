@@ -70,6 +70,7 @@ public class PlayGamesTests
 			failing.Click("Other");
 			Assert.Equal(0.7f, Brightness(failing, "leaderboard_button_02"));
 			failing.Click("leaderboard_button_02");
+			failing.Run(0.1f);
 			Assert.Equal(2, Count(failing, "Play Games: sign-in failed"));
 			Assert.False(GameHud.GetInstance().GetMessageBox().IsOpen());
 			Assert.Equal(UserData.k_nPlatformLoginCancelled, SavedAutoLogin());
@@ -79,6 +80,7 @@ public class PlayGamesTests
 		Assert.False(Host.SignedIn);
 		Assert.DoesNotContain(next.Lines, l => l.StartsWith("Play Games: sign"));
 		next.Click("achievement_button_02");
+		next.Run(0.1f);
 		Assert.True(Host.SignedIn);
 		Assert.DoesNotContain(next.Lines, l => l.StartsWith("Play Games: achievements shown"));
 		Assert.Equal(1.0f, Brightness(next, "achievement_button_02"));
@@ -112,6 +114,7 @@ public class PlayGamesTests
 
 		// Nothing was confirmed, so both go out once signed in, and only once.
 		session.Click("leaderboard_button_02");
+		session.Run(0.1f);
 		Game.PostScore();
 		Game.PostRank();
 		Game.PostScore();
@@ -137,6 +140,7 @@ public class PlayGamesTests
 		Host.SignOut();
 		session.Run(0.1f);
 		session.Click("achievement_button_02");
+		session.Run(0.1f);
 		Assert.True(Host.SignedIn);
 
 		session.PlaceVehicle();
