@@ -8,18 +8,10 @@ public class AdTests
 {
 	const string k_noAd = "No advertisement could be shown.\nTry restarting the game or connecting to the internet.";
 
-	static Session Ready(int nSeed)
-	{
-		Session session = new Session(nSeed);
-		session.FlyIn();
-		session.Click("Other");
-		return session;
-	}
-
 	[Fact]
 	public void FinishedAdStartsATrialThatEndsAndTakesTheVehicleBack()
 	{
-		using Session session = Ready(3);
+		using Session session = new Session(3).Ready();
 		session.Click("world_button");
 		session.Run(0.6f);
 		session.Click("thumb_grass");
@@ -50,7 +42,7 @@ public class AdTests
 		}
 		Assert.InRange(fDriven, 209.0f, 241.0f);
 		Assert.Equal("Monster Truck", session.Player.GetVehicleName());
-		RunTests.ObstacleAhead(session, 0, 1.5f);
+		session.ObstacleAhead(0, 1.5f);
 		session.RunUntil(() => session.Player.GetVehicleName() == "Buggy", 5.0f, "vehicle taken back");
 	}
 
@@ -61,7 +53,7 @@ public class AdTests
 	[InlineData(true, true, true, k_noAd)]
 	public void EachFailureQueuesItsMessageForTheGameOver(bool bSupported, bool bInitialised, bool bReady, string message)
 	{
-		using Session session = Ready(2);
+		using Session session = new Session(2).Ready();
 		Host.SetAds(bSupported, bInitialised, bReady);
 		session.PlaceVehicle();
 		GameOverHud.GetInstance().OnTrialWorld();
@@ -81,7 +73,7 @@ public class AdTests
 	[Fact]
 	public void SkippedAdExplainsAtOnce()
 	{
-		using Session session = Ready(2);
+		using Session session = new Session(2).Ready();
 		Host.SetNextAdResult(ShowResult.Skipped);
 		GameOverHud.GetInstance().OnTrialWorld();
 		Assert.Equal("Trial", session.Find<Text>("MessageTitle").text);

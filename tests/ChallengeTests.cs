@@ -22,9 +22,7 @@ public class ChallengeTests
 		Assert.Equal(1, ChallengeManager.GetRank());
 		PickChallenge(ChallengeManager.Type.UnderObject);
 		Assert.Equal(1.0f, ChallengeManager.GetGoal());
-		session.FlyIn();
-		session.Click("Other");
-		session.PlaceVehicle();
+		session.Drive();
 		session.Run(2.5f);
 		ParticleSystem cannon = session.Find<ParticleSystem>("CannonLeft");
 		cannon.Stop();
@@ -37,8 +35,7 @@ public class ChallengeTests
 		Assert.Equal(ChallengeManager.GetChallengeString(), session.Find<Text>("AnnouncerChallenge").text);
 		Assert.Equal(0.0f, ChallengeManager.GetProgress());
 
-		RunTests.ObstacleAhead(session, 0, 1.5f);
-		session.RunUntil(() => session.Player.GetState() == Player.State.Crashed, 3.0f, "crash");
+		session.CrashAhead();
 		Assert.Contains("Play Games: score 2 posted", session.Lines);
 		ChallengeManager.SetRank(0);
 		UserData saved = new UserData();
@@ -92,8 +89,7 @@ public class ChallengeTests
 		using Session session = new Session(5);
 		session.Run(0.1f);
 		PickChallenge(ChallengeManager.Type.Pickups);
-		session.FlyIn();
-		session.Click("Other");
+		session.Ready();
 		Text announcer = session.Find<Text>("Announcer");
 		for (int i = 0; i < 10; i++)
 		{

@@ -17,8 +17,7 @@ public class HelperTests
 		session.Run(1.0f);
 		Assert.InRange((cabinet.position - start).magnitude, 0.0f, 0.001f);
 
-		session.FlyIn();
-		session.Click("Other");
+		session.Ready();
 		Assert.Equal(1.0f, title.color.a);
 		Assert.Null(title.GetComponent<TextFadeIn>());
 		Vector3 cameraAt = Camera.main.transform.position;
@@ -51,8 +50,7 @@ public class HelperTests
 	public void LightAndVehiclePartsFollowTheRun()
 	{
 		using Session session = new Session(4);
-		session.FlyIn();
-		session.Click("Other");
+		session.Ready();
 		Transform light = session.Find<WorldDirectionalLight>("Directional Light").transform;
 		Quaternion lightBefore = light.rotation;
 		Vector3 before = session.Player.GetPosition();
@@ -76,7 +74,7 @@ public class HelperTests
 		Assert.True(fTurned > 3.0f);
 		Assert.InRange(Quaternion.Angle(lightBefore, light.rotation), fTurned - 0.1f, fTurned + 0.1f);
 
-		RunTests.ObstacleAhead(session, 0, 1.5f);
+		session.ObstacleAhead(0, 1.5f);
 		session.RunUntil(() => session.Player.IsExploded(), 4.0f, "explosion");
 		session.Run(0.1f);
 		Assert.True(session.Find<VehicleEmitter>("ExplosionEmitter(Clone)").GetComponent<ParticleSystem>().isPlaying);
@@ -91,9 +89,7 @@ public class HelperTests
 	public void DebugHudAccordianPanelAndWheelControllerInATestScene()
 	{
 		using Session session = new Session(4);
-		session.FlyIn();
-		session.Click("Other");
-		session.PlaceVehicle();
+		session.Drive();
 
 		GameObject debug = new GameObject("DebugHud");
 		Text onGround = new GameObject("OnGround", typeof(RectTransform), typeof(Text)).GetComponent<Text>();

@@ -14,8 +14,7 @@ public class LayoutTests
 	public void ResizeLaysOutTheHudButtonsAndCameraEdgesForTheNewSizeAndInsets()
 	{
 		using Session session = new Session(2);
-		session.FlyIn();
-		session.Click("Other");
+		session.Ready();
 		GameCamera camera = session.Game.GetGameCamera();
 		Assert.Equal(3.0f - 0.2f * 1080.0f / 1920.0f, camera.ConstrainToMaxVisiblePlayArea(new Vector3(100, 0, 0)).x, 4);
 

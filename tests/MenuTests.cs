@@ -17,12 +17,9 @@ public class MenuTests
 	public void MenuOpensOverButtonsThatIgnorePressesAndRestartRebuildsTheWorld()
 	{
 		using Session session = new Session(3);
-		session.FlyIn();
-		session.Click("Other");
-		session.PlaceVehicle();
+		session.Drive();
 		session.Run(2.5f);
-		RunTests.ObstacleAhead(session, 0, 1.5f);
-		session.RunUntil(() => session.Player.GetState() == Player.State.Crashed, 3.0f, "crash");
+		session.CrashAhead();
 		session.Run(0.5f);
 		Assert.True(session.Game.GetWorldMesh().GetObjectCount() > 0);
 
@@ -47,9 +44,7 @@ public class MenuTests
 	public void EscapeAndAppPausePauseARunOnce()
 	{
 		using Session session = new Session(4);
-		session.FlyIn();
-		session.Click("Other");
-		session.PlaceVehicle();
+		session.Drive();
 		Escape(session);
 		Assert.Equal(0.0f, Time.timeScale);
 		Assert.Equal("Paused", session.Find<Text>("MessageTitle").text);

@@ -32,15 +32,13 @@ public class PlayGamesTests
 	public void SignedInButtonsShowTheLeaderboardsAndAchievements()
 	{
 		using Session session = new Session(6);
-		session.FlyIn();
-		session.Click("Other");
+		session.Ready();
 		Assert.Contains("Play Games: signed in", session.Lines);
 		Assert.Equal(1.0f, Brightness(session, "leaderboard_button_02"));
 		Assert.Equal(1.0f, Brightness(session, "rank_button_03"));
 		session.PlaceVehicle();
 		session.Run(2.5f);
-		RunTests.ObstacleAhead(session, 0, 1.5f);
-		session.RunUntil(() => session.Player.GetState() == Player.State.Crashed, 3.0f, "crash");
+		session.CrashAhead();
 		int nScore = Game.GetUserData().GetHiScore();
 		Assert.True(nScore > 0);
 
@@ -91,8 +89,7 @@ public class PlayGamesTests
 	public void LostSessionIsNoticedDimsTheButtonsAndIsSaved()
 	{
 		using Session session = new Session(3);
-		session.FlyIn();
-		session.Click("Other");
+		session.Ready();
 		Host.SignOut();
 		Assert.Equal(0.7f, Brightness(session, "rank_button_03"));
 		Assert.Equal(UserData.k_nPlatformLoginCancelled, SavedAutoLogin());
@@ -102,8 +99,7 @@ public class PlayGamesTests
 	public void ScoreAndRankArePostedOnlyWhenTheyBeatTheLastConfirmed()
 	{
 		using Session session = new Session(4);
-		session.FlyIn();
-		session.Click("Other");
+		session.Ready();
 		string board = session.Game.GetWorld().GetWorldInfo().GetLeaderboard();
 		Host.SignOut();
 		Game.GetUserData().SetHiScore(500);
@@ -133,8 +129,7 @@ public class PlayGamesTests
 	public void AchievementProgressIsFetchedBackAfterSignIn()
 	{
 		using Session session = new Session(6);
-		session.FlyIn();
-		session.Click("Other");
+		session.Ready();
 		// Progress the service holds from earlier play: 100 of Dedicated Driver's 200 runs.
 		Social.Active.ReportProgress(k_dedicatedDriver, 50.0, null);
 		Host.SignOut();
@@ -145,8 +140,7 @@ public class PlayGamesTests
 
 		session.PlaceVehicle();
 		session.Run(1.0f);
-		RunTests.ObstacleAhead(session, 0, 1.5f);
-		session.RunUntil(() => session.Player.GetState() == Player.State.Crashed, 3.0f, "crash");
+		session.CrashAhead();
 		Assert.Contains("Play Games: achievement progress 50.5%", session.Lines);
 	}
 
@@ -154,12 +148,9 @@ public class PlayGamesTests
 	public void RunEndCountsDedicatedDriverAndOverlappingPowerUpsCompleteSuperPower()
 	{
 		using Session session = new Session(6);
-		session.FlyIn();
-		session.Click("Other");
-		session.PlaceVehicle();
+		session.Drive();
 		session.Run(1.0f);
-		RunTests.ObstacleAhead(session, 0, 1.5f);
-		session.RunUntil(() => session.Player.GetState() == Player.State.Crashed, 3.0f, "crash");
+		session.CrashAhead();
 		Assert.Equal(100.0 / 200.0, Host.AchievementPercents[k_dedicatedDriver]);
 		Assert.False(Host.AchievementPercents.ContainsKey(k_superPower));
 

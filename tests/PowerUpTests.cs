@@ -25,7 +25,7 @@ public class PowerUpTests
 	[Fact]
 	public void BoostRaisesSpeedAndScoreUntilItRunsOut()
 	{
-		using Session session = ScoringTests.Drive(3);
+		using Session session = new Session(3).Drive();
 		session.Run(2.5f);
 		float fSpeed = ForwardSpeed(session);
 		session.Player.SetBoostTime(3.0f);
@@ -40,7 +40,7 @@ public class PowerUpTests
 	[Fact]
 	public void JumpBoostKicksTheVehicleUp()
 	{
-		using Session session = ScoringTests.Drive(3);
+		using Session session = new Session(3).Drive();
 		session.Run(2.5f);
 		float fHeight = Height(session);
 		session.Player.JumpBoost();
@@ -51,7 +51,7 @@ public class PowerUpTests
 	[Fact]
 	public void MonsterModeGrowsToTheGameAmountAndShrinksBack()
 	{
-		using Session session = ScoringTests.Drive(3);
+		using Session session = new Session(3).Drive();
 		session.Run(1.0f);
 		session.Player.SetMonsterModeTime(3.0f);
 		session.Run(2.5f);
@@ -81,7 +81,7 @@ public class PowerUpTests
 	[Fact]
 	public void FlyingLiftsTheVehicleAndBanksWithItsSidewaysSpeed()
 	{
-		using Session session = ScoringTests.Drive(3);
+		using Session session = new Session(3).Drive();
 		session.Run(2.0f);
 		int nGround = FramesInAir(session, 120);
 		session.Player.SetFlyTime(4.0f);
@@ -101,7 +101,7 @@ public class PowerUpTests
 	[Fact]
 	public void SetKeepsTheLongerTimeAndAddStacks()
 	{
-		using Session session = ScoringTests.Drive(3);
+		using Session session = new Session(3).Drive();
 		session.Player.SetFlyTime(1.0f);
 		session.Player.SetFlyTime(0.5f);
 		session.Player.AddFlyTime(1.0f);
@@ -114,12 +114,12 @@ public class PowerUpTests
 	[Fact]
 	public void InvincibilityFlashesAndPassesThroughAnObjectUntilItEnds()
 	{
-		using Session session = ScoringTests.Drive(3);
+		using Session session = new Session(3).Drive();
 		session.Run(2.0f);
 		MeshRenderer paint = session.Player.GetRenderObject().GetComponent<MeshRenderer>();
 		Material baseMaterial = paint.material;
 		session.Player.SetInvincibleTime(2.5f);
-		RunTests.ObstacleAhead(session, 0, 1.5f);
+		session.ObstacleAhead(0, 1.5f);
 		bool bFlashedOff = false;
 		bool bFlashedOn = false;
 		for (int i = 0; i < 90; i++)
@@ -132,7 +132,7 @@ public class PowerUpTests
 		Assert.Equal(Player.State.Running, session.Player.GetState());
 		session.Run(1.5f);
 		Assert.Equal(baseMaterial, paint.material);
-		RunTests.ObstacleAhead(session, 0, 1.5f);
+		session.ObstacleAhead(0, 1.5f);
 		session.RunUntil(() => session.Player.GetState() == Player.State.Crashed, 3.0f, "crash once solid again");
 	}
 }

@@ -7,12 +7,9 @@ public class RecordingTests
 {
 	static void DriveAndCrash(Session session)
 	{
-		session.FlyIn();
-		session.Click("Other");
-		session.PlaceVehicle();
+		session.Drive();
 		session.Run(2.5f);
-		RunTests.ObstacleAhead(session, 0, 1.5f);
-		session.RunUntil(() => session.Player.GetState() == Player.State.Crashed, 3.0f, "crash");
+		session.CrashAhead();
 	}
 
 	[Fact]
@@ -56,8 +53,7 @@ public class RecordingTests
 	public void RecordingToggleOffDimsUploadAndRecordsNoRun()
 	{
 		using Session session = new Session(2);
-		session.FlyIn();
-		session.Click("Other");
+		session.Ready();
 		RawImage upload = Runner.FindUi("video_upload").GetComponent<RawImage>();
 		session.Click("menu_button");
 		session.Click("Recording");

@@ -6,23 +6,6 @@ using Xunit;
 // Jobs 1 to 3: start-up and fly-in, placing the vehicle and driving a run, crash and game over.
 public class RunTests
 {
-	/// <summary>
-	/// The world's own pooled instance of an object, on the hazard layer, set on the ground straight
-	/// ahead of the vehicle.
-	/// </summary>
-	public static GameObject ObstacleAhead(Session session, int nWorldInfoId, float fDistance)
-	{
-		GameObject obstacle = session.Game.GetWorld().GetObjectInstance(nWorldInfoId);
-		obstacle.layer = Game.knLayerObjects;
-		Vector3 position = session.Player.GetPosition();
-		Vector3 up = new Vector3(0, position.y, position.z).normalized;
-		Vector3 forward = Vector3.Cross(Vector3.right, up);
-		Assert.True(Physics.Raycast(position + forward * fDistance + up * 2.0f, -up, out RaycastHit ground, 10.0f, Game.knLayerTerrainMask));
-		obstacle.transform.position = ground.point;
-		obstacle.transform.rotation = Quaternion.LookRotation(forward, up);
-		return obstacle;
-	}
-
 	[Fact]
 	public void StartUpFliesInAndAsksToPlaceTheVehicle()
 	{
@@ -67,8 +50,7 @@ public class RunTests
 	public void TapPlacesTheVehicleAndTheRunScoresWhileSteering()
 	{
 		using Session session = new Session(4);
-		session.FlyIn();
-		session.Click("Other");
+		session.Ready();
 		Ray ray = Camera.main.ScreenPointToRay(new Vector3(540, 900, 0));
 		Assert.True(Physics.Raycast(ray, out RaycastHit ground, 1000.0f, Game.knLayerTerrainMask));
 		session.PlaceVehicle();
@@ -97,12 +79,9 @@ public class RunTests
 	public void HeadOnHitCrashesAndTheGameOverCountsDownToAWorldReset()
 	{
 		using Session session = new Session(3);
-		session.FlyIn();
-		session.Click("Other");
-		session.PlaceVehicle();
+		session.Drive();
 		session.Run(2.0f);
-		ObstacleAhead(session, 0, 1.5f);
-		session.RunUntil(() => session.Player.GetState() == Player.State.Crashed, 3.0f, "crash");
+		session.CrashAhead();
 		int nScore = (int)session.Player.GetScore();
 		Assert.Equal("Stuck!", session.Find<Text>("GameOverMessage").text);
 		Assert.True(GameOverHud.GetInstance().gameObject.activeSelf);

@@ -6,23 +6,11 @@ using Xunit;
 public class ScoringTests
 {
 	/// <summary>
-	/// A started game with the tips closed and the vehicle placed, running.
-	/// </summary>
-	public static Session Drive(int nSeed)
-	{
-		Session session = new Session(nSeed);
-		session.FlyIn();
-		session.Click("Other");
-		session.PlaceVehicle();
-		return session;
-	}
-
-	/// <summary>
 	/// The world's pooled object set ahead of the vehicle, then raised (or sunk) by fHeight.
 	/// </summary>
 	public static GameObject Place(Session session, int nWorldInfoId, float fDistance, float fHeight)
 	{
-		GameObject obstacle = RunTests.ObstacleAhead(session, nWorldInfoId, fDistance);
+		GameObject obstacle = session.ObstacleAhead(nWorldInfoId, fDistance);
 		obstacle.transform.position += obstacle.transform.up * fHeight;
 		return obstacle;
 	}
@@ -35,7 +23,7 @@ public class ScoringTests
 	[Fact]
 	public void PassingUnderAnObjectAndJumpingAreAnnounced()
 	{
-		using Session session = Drive(3);
+		using Session session = new Session(3).Drive();
 		Text announcer = session.Find<Text>("Announcer");
 		Text points = session.Find<Text>("AnnouncerScore");
 		session.RunUntil(() => announcer.text == "New HiScore", 3.0f, "new hi-score");

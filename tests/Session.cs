@@ -170,6 +170,52 @@ public sealed class Session : IDisposable
 		RunUntil(() => Player.GetState() == Player.State.Running, 1.0f, "run start");
 	}
 
+	/// <summary>
+	/// Runs the fly-in and closes the control tips it shows.
+	/// </summary>
+	public Session Ready()
+	{
+		FlyIn();
+		Click("Other");
+		return this;
+	}
+
+	/// <summary>
+	/// Ready, then the vehicle placed and running.
+	/// </summary>
+	public Session Drive()
+	{
+		Ready();
+		PlaceVehicle();
+		return this;
+	}
+
+	/// <summary>
+	/// The world's own pooled instance of an object, on the hazard layer, set on the ground straight
+	/// ahead of the vehicle.
+	/// </summary>
+	public GameObject ObstacleAhead(int nWorldInfoId, float fDistance)
+	{
+		GameObject obstacle = Game.GetWorld().GetObjectInstance(nWorldInfoId);
+		obstacle.layer = Game.knLayerObjects;
+		Vector3 position = Player.GetPosition();
+		Vector3 up = new Vector3(0, position.y, position.z).normalized;
+		Vector3 forward = Vector3.Cross(Vector3.right, up);
+		Assert.True(Physics.Raycast(position + forward * fDistance + up * 2.0f, -up, out RaycastHit ground, 10.0f, Game.knLayerTerrainMask));
+		obstacle.transform.position = ground.point;
+		obstacle.transform.rotation = Quaternion.LookRotation(forward, up);
+		return obstacle;
+	}
+
+	/// <summary>
+	/// Puts a rock ahead of the running vehicle and runs until it crashes into it.
+	/// </summary>
+	public void CrashAhead()
+	{
+		ObstacleAhead(0, 1.5f);
+		RunUntil(() => Player.GetState() == Player.State.Crashed, 3.0f, "crash");
+	}
+
 	public T Find<T>(string name) where T : Component
 	{
 		return Host.Live<T>().Find(c => c.name == name);

@@ -50,8 +50,7 @@ public class SettingsTests
 
 	static void ObstacleCrash(Session session)
 	{
-		RunTests.ObstacleAhead(session, 0, 1.5f);
-		session.RunUntil(() => session.Player.GetState() == Player.State.Crashed, 3.0f, "crash");
+		session.CrashAhead();
 		session.Run(0.5f);
 	}
 

@@ -10,8 +10,7 @@ public class ShopTests
 	public void RestoreButtonChecksEveryStoredReceiptAndSaysItIsComplete()
 	{
 		using Session session = new Session(3);
-		session.FlyIn();
-		session.Click("Other");
+		session.Ready();
 		Assert.Equal(PurchaseProcessingResult.Complete, Host.DeliverPurchase("world_grass", "receipt-grass"));
 		Assert.False(Iap.IsPurchased("world_grass"));
 		Game.GetUserData().AddIAP("world_water", true);
@@ -35,8 +34,7 @@ public class ShopTests
 	public void PurchaseIsAnsweredUnpaidAndUnlocksNothing()
 	{
 		using Session session = new Session(3);
-		session.FlyIn();
-		session.Click("Other");
+		session.Ready();
 		Iap.PurchaseItem("world_water");
 		Assert.Contains("Unity IAP: purchase of world_water failed (PurchasingUnavailable)", session.Lines);
 		Assert.False(Iap.IsPurchased("world_water"));

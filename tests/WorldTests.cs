@@ -43,7 +43,7 @@ public class WorldTests
 	[Fact]
 	public void DrivingSpawnsObjectsOntoTheGroundAndRestartClearsThem()
 	{
-		using Session session = ScoringTests.Drive(3);
+		using Session session = new Session(3).Drive();
 		Vector3[] before = Vertices(session);
 		Vector3 wind = session.Game.GetWorld().GetWindVelocity(Vector3.forward, Vector3.up);
 		session.Run(6.0f);
@@ -76,7 +76,7 @@ public class WorldTests
 	[Fact]
 	public void WithoutVisualEffectsOnlyCollisionObjectsSpawn()
 	{
-		using Session session = ScoringTests.Drive(3);
+		using Session session = new Session(3).Drive();
 		Game.SetVFX(false);
 		session.Run(8.0f);
 		List<Transform>[] spawned = Spawned();
@@ -107,8 +107,7 @@ public class WorldTests
 	public void WorldButtonChangesTheWorldWithItsVehicleMusicButtonsAndHiScore()
 	{
 		using Session session = new Session(3);
-		session.FlyIn();
-		session.Click("Other");
+		session.Ready();
 		Assert.Equal("Water", session.Game.GetWorld().GetWorldInfo().GetName());
 		Game.GetUserData().SetHiScore(500);
 		session.Click("world_button");
@@ -137,8 +136,7 @@ public class WorldTests
 	public void WorldWithoutAStoreIdIsComingSoon()
 	{
 		using Session session = new Session(3);
-		session.FlyIn();
-		session.Click("Other");
+		session.Ready();
 		session.Click("world_button");
 		session.Run(0.6f);
 		session.Click("thumb_sand");
@@ -152,8 +150,7 @@ public class WorldTests
 	public void GarageButtonSpawnsTheVehicleAtTheRespawnPointWithCameraAndLightFollowing()
 	{
 		using Session session = new Session(3);
-		session.FlyIn();
-		session.Click("Other");
+		session.Ready();
 		session.Click("garage_button");
 		session.Run(0.6f);
 		session.Click("garage_button");
