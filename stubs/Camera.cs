@@ -19,10 +19,6 @@ namespace UnityEngine
 		// are met.
 		static readonly List<Camera> s_cameras = new List<Camera>();
 
-		[SerializeField] float m_fieldOfView = 60.0f;
-		[SerializeField] float m_nearClipPlane = 0.3f;
-		[SerializeField] float m_farClipPlane = 1000.0f;
-
 		public Camera()
 		{
 			s_cameras.Add(this);
@@ -51,11 +47,7 @@ namespace UnityEngine
 		/// <summary>
 		/// Vertical, in degrees.
 		/// </summary>
-		public float fieldOfView
-		{
-			get { return m_fieldOfView; }
-			set { m_fieldOfView = value; }
-		}
+		public float fieldOfView { get; set; } = 60.0f;
 
 		/// <summary>
 		/// Width over height of the screen.
@@ -65,20 +57,12 @@ namespace UnityEngine
 			get { return Screen.height > 0 ? (float)Screen.width / Screen.height : 1.0f; }
 		}
 
-		public float nearClipPlane
-		{
-			get { return m_nearClipPlane; }
-			set { m_nearClipPlane = value; }
-		}
+		public float nearClipPlane { get; set; } = 0.3f;
 
-		public float farClipPlane
-		{
-			get { return m_farClipPlane; }
-			set { m_farClipPlane = value; }
-		}
+		public float farClipPlane { get; set; } = 1000.0f;
 
 		// Half the height of the view at distance 1.
-		float HalfHeight { get { return (float)Math.Tan(m_fieldOfView * 0.5f * Mathf.Deg2Rad); } }
+		float HalfHeight { get { return (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); } }
 
 		/// <summary>
 		/// The corners of the part of the view that the viewport rectangle (0 to 1 across the
@@ -118,7 +102,7 @@ namespace UnityEngine
 				1.0f);
 			Transform t = transform;
 			Quaternion rotation = t.rotation;
-			return new Ray(t.position + rotation * (local * m_nearClipPlane), rotation * local);
+			return new Ray(t.position + rotation * (local * nearClipPlane), rotation * local);
 		}
 	}
 }

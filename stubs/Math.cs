@@ -183,7 +183,7 @@ namespace UnityEngine
 
 		public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
 
-		Quaternion Normalised()
+		internal Quaternion Normalised()
 		{
 			float m = Mathf.Sqrt(x * x + y * y + z * z + w * w);
 			return m > 1e-10f ? new Quaternion(x / m, y / m, z / m, w / m) : identity;

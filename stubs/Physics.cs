@@ -129,22 +129,11 @@ namespace UnityEngine
 	/// </summary>
 	public class BoxCollider : Collider
 	{
-		[SerializeField] Vector3 m_center = Vector3.zero;
-		[SerializeField] Vector3 m_size = Vector3.one;
+		public Vector3 center { get; set; } = Vector3.zero;
 
-		public Vector3 center
-		{
-			get { return m_center; }
-			set { m_center = value; }
-		}
+		public Vector3 size { get; set; } = Vector3.one;
 
-		public Vector3 size
-		{
-			get { return m_size; }
-			set { m_size = value; }
-		}
-
-		internal Vector3 WorldCentre { get { return transform.TransformPoint(m_center); } }
+		internal Vector3 WorldCentre { get { return transform.TransformPoint(center); } }
 
 		/// <summary>
 		/// Half the smallest side of the box in the world: the radius of a body's sphere.
@@ -160,14 +149,14 @@ namespace UnityEngine
 
 		Vector3 HalfExtents(Vector3 scale)
 		{
-			Vector3 s = Vector3.Scale(m_size, scale);
+			Vector3 s = Vector3.Scale(size, scale);
 			return new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z)) * 0.5f;
 		}
 
 		void World(out Vector3 centre, out Quaternion rotation, out Vector3 half)
 		{
 			Transform t = transform;
-			centre = t.TransformPoint(m_center);
+			centre = t.TransformPoint(center);
 			rotation = t.rotation;
 			half = HalfExtents(t.lossyScale);
 		}
@@ -622,9 +611,6 @@ namespace UnityEngine
 	{
 		[SerializeField] float m_mass = 1.0f;
 		[SerializeField] float m_maxAngularVelocity = 7.0f;
-		[SerializeField] Vector3 m_centerOfMass = Vector3.zero;
-		[SerializeField] Vector3 m_velocity = Vector3.zero;
-		[SerializeField] Vector3 m_angularVelocity = Vector3.zero;
 		[NonSerialized] Vector3 m_addedVelocity;
 		[NonSerialized] Vector3 m_addedAngularVelocity;
 
@@ -651,20 +637,12 @@ namespace UnityEngine
 			set { m_mass = Mathf.Max(value, 1e-7f); }
 		}
 
-		public Vector3 velocity
-		{
-			get { return m_velocity; }
-			set { m_velocity = value; }
-		}
+		public Vector3 velocity { get; set; } = Vector3.zero;
 
 		/// <summary>
 		/// Radians a second, in the world.
 		/// </summary>
-		public Vector3 angularVelocity
-		{
-			get { return m_angularVelocity; }
-			set { m_angularVelocity = value; }
-		}
+		public Vector3 angularVelocity { get; set; } = Vector3.zero;
 
 		public float maxAngularVelocity
 		{
@@ -675,11 +653,7 @@ namespace UnityEngine
 		/// <summary>
 		/// Local to the body's transform (turned with it, not scaled).
 		/// </summary>
-		public Vector3 centerOfMass
-		{
-			get { return m_centerOfMass; }
-			set { m_centerOfMass = value; }
-		}
+		public Vector3 centerOfMass { get; set; } = Vector3.zero;
 
 		public Vector3 position
 		{
@@ -692,7 +666,7 @@ namespace UnityEngine
 			get
 			{
 				Transform t = transform;
-				return t.position + t.rotation * m_centerOfMass;
+				return t.position + t.rotation * centerOfMass;
 			}
 		}
 
@@ -787,14 +761,14 @@ namespace UnityEngine
 		/// </summary>
 		internal void Simulate(float dt, List<Collider> colliders, List<Physics.Message> messages)
 		{
-			m_velocity += m_addedVelocity;
-			m_angularVelocity += m_addedAngularVelocity;
+			velocity += m_addedVelocity;
+			angularVelocity += m_addedAngularVelocity;
 			m_addedVelocity = Vector3.zero;
 			m_addedAngularVelocity = Vector3.zero;
-			float fSpin = m_angularVelocity.magnitude;
+			float fSpin = angularVelocity.magnitude;
 			if (fSpin > m_maxAngularVelocity)
 			{
-				m_angularVelocity = fSpin > 0.0f ? m_angularVelocity * (m_maxAngularVelocity / fSpin) : Vector3.zero;
+				angularVelocity = fSpin > 0.0f ? angularVelocity * (m_maxAngularVelocity / fSpin) : Vector3.zero;
 				fSpin = m_maxAngularVelocity;
 			}
 
@@ -803,18 +777,18 @@ namespace UnityEngine
 			Vector3 startCentre = shape != null ? shape.WorldCentre : Vector3.zero;
 
 			// The move: turned about the centre of mass, then carried by the velocity.
-			if (fSpin > 1e-9f || m_velocity.sqrMagnitude > 0.0f)
+			if (fSpin > 1e-9f || velocity.sqrMagnitude > 0.0f)
 			{
 				Vector3 position = t.position;
 				Quaternion rotation = t.rotation;
 				if (fSpin > 1e-9f)
 				{
-					Vector3 centre = position + rotation * m_centerOfMass;
-					Quaternion turn = Quaternion.AngleAxis(fSpin * dt * Mathf.Rad2Deg, m_angularVelocity / fSpin);
-					rotation = Physics.Normalised(turn * rotation);
+					Vector3 centre = position + rotation * centerOfMass;
+					Quaternion turn = Quaternion.AngleAxis(fSpin * dt * Mathf.Rad2Deg, angularVelocity / fSpin);
+					rotation = (turn * rotation).Normalised();
 					position = centre + turn * (position - centre);
 				}
-				t.position = position + m_velocity * dt;
+				t.position = position + velocity * dt;
 				t.rotation = rotation;
 			}
 
@@ -898,10 +872,10 @@ namespace UnityEngine
 			{
 				centre += normal * fDepth;
 			}
-			float fInto = Vector3.Dot(m_velocity, normal);
+			float fInto = Vector3.Dot(velocity, normal);
 			if (fInto < 0.0f)
 			{
-				m_velocity -= normal * fInto;
+				velocity -= normal * fInto;
 				touch.velocityChange -= normal * fInto;
 			}
 			if (fDepth > touch.depth)
@@ -1047,11 +1021,6 @@ namespace UnityEngine
 			return 0.01f * radius + 1e-4f;
 		}
 
-		internal static Quaternion Normalised(Quaternion q)
-		{
-			float m = Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
-			return m > 1e-10f ? new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m) : Quaternion.identity;
-		}
 
 		/// <summary>
 		/// After each fixed step's FixedUpdates: every live body on an active object moves and is
