@@ -287,6 +287,6 @@ public static class Runner
 			return;
 		}
 		Player player = game.GetPlayer();
-		print(string.Format(CultureInfo.InvariantCulture, "status: {0} {1}, score {2}, hi-score {3}", player.GetVehicleName(), player.GetState(), (int)player.GetScore(), Game.GetUserData().GetHiScore()));
+		print(string.Format(CultureInfo.InvariantCulture, "status: {0} {1}{2}, score {3}, hi-score {4}", player.GetVehicleName(), player.GetState(), player.IsExploded() ? " (exploded)" : string.Empty, (int)player.GetScore(), Game.GetUserData().GetHiScore()));
 	}
 }
