@@ -13,11 +13,10 @@ public class SettingsTests
 		using (Session session = new Session(5))
 		{
 			data = session.DataPath;
-			session.FlyIn();
-			session.Click("Other");
-			session.PlaceVehicle();
+			session.Drive();
 			session.Run(2.0f);
-			ObstacleCrash(session);
+			session.CrashAhead();
+			session.Run(0.5f);
 			Assert.True(session.Game.GetWorldMesh().GetObjectCount() > 0);
 
 			session.Click("menu_button");
@@ -46,12 +45,6 @@ public class SettingsTests
 		next.Click("menu_button");
 		Assert.False(next.Find<Toggle>("VFX").isOn);
 		Assert.False(next.Find<Toggle>("Recording").isOn);
-	}
-
-	static void ObstacleCrash(Session session)
-	{
-		session.CrashAhead();
-		session.Run(0.5f);
 	}
 
 	// sd.bin's records as UserData writes them: each character XORed with a running key.
