@@ -79,7 +79,6 @@ namespace UnityEngine
 	{
 		public bool enabled { get; set; } = true;
 		public Material material { get; set; }
-		public Material sharedMaterial { get { return material; } set { material = value; } }
 	}
 
 	public class MeshRenderer : Renderer
@@ -89,7 +88,6 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		public Mesh mesh { get; set; }
-		public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
 	}
 
 	public class TextMesh : Component

@@ -15,7 +15,6 @@ namespace UnityEngine
 		/// The frame's scaled time, 0 while timeScale is 0; inside a fixed step, the fixed step.
 		/// </summary>
 		public static float deltaTime { get { return s_inFixedStep ? fixedDeltaTime : s_unscaledDeltaTime * timeScale; } }
-		public static float unscaledDeltaTime { get { return s_unscaledDeltaTime; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1.0f;
 		public static float time { get { return s_time; } }
