@@ -47,11 +47,6 @@ public class GameMessageBox : MonoBehaviour
 		m_panel.SetActive(false);
 	}
 
-	public bool IsOpen()
-	{
-		return m_bOpen;
-	}
-
 	public void Open(string title, string text, Type type)
 	{
 		if (!m_bOpen)

@@ -78,7 +78,6 @@ namespace UnityEngine
 		public static void KeyDown(KeyCode key)
 		{
 			Input.s_held.Add(key);
-			Input.s_down.Add(key);
 		}
 
 		public static void KeyUp(KeyCode key)

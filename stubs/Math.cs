@@ -10,10 +10,8 @@ namespace UnityEngine
 		public const float PI = (float)Math.PI;
 		public const float Deg2Rad = PI / 180.0f;
 		public const float Rad2Deg = 180.0f / PI;
-		public const float Epsilon = float.Epsilon;
 
 		public static float Abs(float f) { return Math.Abs(f); }
-		public static int Abs(int n) { return Math.Abs(n); }
 		public static float Sin(float f) { return (float)Math.Sin(f); }
 		public static float Cos(float f) { return (float)Math.Cos(f); }
 		public static float Acos(float f) { return (float)Math.Acos(f); }
@@ -36,12 +34,7 @@ namespace UnityEngine
 
 		public static Vector2 zero { get { return new Vector2(0, 0); } }
 
-		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
-		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
 		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-		public override string ToString() { return string.Format("({0:F1}, {1:F1})", x, y); }
 	}
 
 	public struct Vector3
@@ -51,7 +44,6 @@ namespace UnityEngine
 		public float z;
 
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-		public Vector3(float x, float y) { this.x = x; this.y = y; this.z = 0; }
 
 		public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
 		public static Vector3 one { get { return new Vector3(1, 1, 1); } }
@@ -128,7 +120,6 @@ namespace UnityEngine
 
 		public static Quaternion Euler(Vector3 euler) { return Euler(euler.x, euler.y, euler.z); }
 
-		public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
 
 		public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
 		{
@@ -255,7 +246,6 @@ namespace UnityEngine
 			return v + t * q.w + Vector3.Cross(u, t);
 		}
 
-		public override string ToString() { return string.Format("({0:F3}, {1:F3}, {2:F3}, {3:F3})", x, y, z, w); }
 	}
 
 	public struct Color
@@ -266,14 +256,12 @@ namespace UnityEngine
 		public float a;
 
 		public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; this.a = 1.0f; }
-		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
 		public static Color white { get { return new Color(1, 1, 1); } }
 		public static Color red { get { return new Color(1, 0, 0); } }
 		public static Color yellow { get { return new Color(1, 0.92f, 0.016f); } }
 		public static Color magenta { get { return new Color(1, 0, 1); } }
 
-		public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
 	}
 
 	public struct Color32
@@ -310,7 +298,6 @@ namespace UnityEngine
 
 		public Vector3 origin { get { return m_origin; } }
 		public Vector3 direction { get { return m_direction; } }
-		public Vector3 GetPoint(float distance) { return m_origin + m_direction * distance; }
 	}
 
 	/// <summary>
@@ -331,6 +318,5 @@ namespace UnityEngine
 
 		public static float RandomRange(float min, float max) { return Range(min, max); }
 
-		public static int RandomRange(int min, int max) { return Range(min, max); }
 	}
 }

@@ -575,7 +575,6 @@ namespace UnityEngine
 		public Vector3 normal { get; internal set; }
 		public float distance { get; internal set; }
 		public Collider collider { get; internal set; }
-		public Transform transform { get { return ReferenceEquals(collider, null) ? null : collider.transform; } }
 	}
 
 	public struct ContactPoint
@@ -629,12 +628,6 @@ namespace UnityEngine
 		public Rigidbody()
 		{
 			Physics.s_bodies.Add(this);
-		}
-
-		public float mass
-		{
-			get { return m_mass; }
-			set { m_mass = Mathf.Max(value, 1e-7f); }
 		}
 
 		public Vector3 velocity { get; set; } = Vector3.zero;

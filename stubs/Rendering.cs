@@ -41,7 +41,6 @@ namespace UnityEngine
 		public Shader shader { get; set; }
 
 		public void SetFloat(int nameID, float value) { m_floats[nameID] = value; }
-		public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
 
 		public float GetFloat(int nameID)
 		{
@@ -77,7 +76,6 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		public bool enabled { get; set; } = true;
 		public Material material { get; set; }
 	}
 
@@ -132,7 +130,6 @@ namespace UnityEngine
 		public bool enableEmission { get { return m_bEmission; } set { m_bEmission = value; } }
 
 		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
 
 		public VelocityOverLifetimeModule velocityOverLifetime { get { return new VelocityOverLifetimeModule(this); } }
 

@@ -33,12 +33,10 @@ namespace UnityEngine
 	public static class Input
 	{
 		internal static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
-		internal static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
 		internal static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
 		internal static bool s_mouseHeld;
 
 		public static bool GetKey(KeyCode key) { return s_held.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return s_down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return s_up.Contains(key); }
 		public static bool GetMouseButton(int button) { return button == 0 && s_mouseHeld; }
 		public static Vector3 mousePosition { get; internal set; }
@@ -47,7 +45,6 @@ namespace UnityEngine
 
 		internal static void EndFrame()
 		{
-			s_down.Clear();
 			s_up.Clear();
 		}
 	}

@@ -93,8 +93,7 @@ namespace GooglePlayGames
 		// The service's records, kept across sign-outs, emptied by Host.ResetServices.
 		internal static readonly Dictionary<string, long> s_scores = new Dictionary<string, long>();
 		internal static readonly Dictionary<string, double> s_percents = new Dictionary<string, double>();
-		// Ids in the order first recorded, so the shown lists keep a stable order.
-		internal static readonly List<string> s_boardOrder = new List<string>();
+		// Ids in the order first recorded, so the shown list keeps a stable order.
 		internal static readonly List<string> s_achievementOrder = new List<string>();
 		internal static bool s_signedIn;
 
@@ -142,12 +141,7 @@ namespace GooglePlayGames
 				return;
 			}
 			long best;
-			if (!s_scores.TryGetValue(board, out best))
-			{
-				s_boardOrder.Add(board);
-				s_scores[board] = score;
-			}
-			else if (score > best)
+			if (!s_scores.TryGetValue(board, out best) || score > best)
 			{
 				s_scores[board] = score;
 			}
@@ -241,7 +235,6 @@ namespace GooglePlayGames
 			s_signedIn = false;
 			s_scores.Clear();
 			s_percents.Clear();
-			s_boardOrder.Clear();
 			s_achievementOrder.Clear();
 		}
 	}

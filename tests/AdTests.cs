@@ -22,7 +22,7 @@ public class AdTests
 		Host.SetNextAdResult(ShowResult.Finished);
 		GameOverHud.GetInstance().OnTrialWorld();
 		Assert.Contains("Unity Ads: show → Finished", session.Lines);
-		Assert.False(GameHud.GetInstance().GetMessageBox().IsOpen());
+		Assert.False(session.MessageShown());
 
 		session.PlaceVehicle();
 		Text announcer = session.Find<Text>("Announcer");
@@ -58,7 +58,7 @@ public class AdTests
 		session.PlaceVehicle();
 		GameOverHud.GetInstance().OnTrialWorld();
 		session.Run(0.5f);
-		Assert.False(GameHud.GetInstance().GetMessageBox().IsOpen());
+		Assert.False(session.MessageShown());
 
 		session.Hold(KeyCode.Escape, 0.1f);
 		session.Player.Crash("Stuck!");

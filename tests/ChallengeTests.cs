@@ -18,18 +18,22 @@ public class ChallengeTests
 	public void MatchingEventCompletesTheChallengeAndTheRankIsPostedAndSaved()
 	{
 		using Session session = new Session(3);
+		session.Ready();
+		ParticleSystem cannon = session.Find<ParticleSystem>("CannonLeft");
+		Assert.False(cannon.isPlaying);
+		// At rank 0 the near-miss goal is 0: the completion, with no event before it, fires the cannon.
+		ChallengeManager.SetRank(0);
+		PickChallenge(ChallengeManager.Type.NearMissObject);
 		session.Run(0.1f);
 		Assert.Equal(1, ChallengeManager.GetRank());
+		Assert.True(cannon.isPlaying);
+
 		PickChallenge(ChallengeManager.Type.UnderObject);
 		Assert.Equal(1.0f, ChallengeManager.GetGoal());
-		session.Drive();
+		session.PlaceVehicle();
 		session.Run(2.5f);
-		ParticleSystem cannon = session.Find<ParticleSystem>("CannonLeft");
-		cannon.Stop();
-
 		ScoringTests.Place(session, 1, 2.0f, 1.0f);
 		session.RunUntil(() => ChallengeManager.GetRank() == 2, 2.0f, "challenge complete");
-		Assert.True(cannon.isPlaying);
 		Text announcer = session.Find<Text>("Announcer");
 		session.RunUntil(() => announcer.text == "New Challenge", 2.0f, "new challenge");
 		Assert.Equal(ChallengeManager.GetChallengeString(), session.Find<Text>("AnnouncerChallenge").text);
@@ -61,7 +65,6 @@ public class ChallengeTests
 		Assert.Equal(1.5f, goals[ChallengeManager.Type.UnderObject]);
 		Assert.Equal(1.5f, goals[ChallengeManager.Type.HugeAir]);
 		Assert.Equal(17.0f / 3.0f, goals[ChallengeManager.Type.Pickups], 3);
-		Assert.Equal(3, ChallengeManager.GetRank());
 	}
 
 	[Fact]

@@ -57,7 +57,7 @@ public class MenuTests
 		Host.Pause(false);
 		Host.Pause(true);
 		Assert.Equal(0.0f, Time.timeScale);
-		Assert.True(GameHud.GetInstance().GetMessageBox().IsOpen());
+		Assert.True(session.MessageShown());
 	}
 
 	[Fact]
@@ -70,7 +70,7 @@ public class MenuTests
 		session.Click("Other");
 		session.Click("menu_button");
 		Escape(session);
-		Assert.False(GameHud.GetInstance().GetMessageBox().IsOpen());
+		Assert.False(session.MessageShown());
 		session.Click("menu_button");
 
 		Escape(session);

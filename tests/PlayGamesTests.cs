@@ -70,7 +70,7 @@ public class PlayGamesTests
 			failing.Click("leaderboard_button_02");
 			failing.Run(0.1f);
 			Assert.Equal(2, Count(failing, "Play Games: sign-in failed"));
-			Assert.False(GameHud.GetInstance().GetMessageBox().IsOpen());
+			Assert.False(failing.MessageShown());
 			Assert.Equal(UserData.k_nPlatformLoginCancelled, SavedAutoLogin());
 		}
 		using Session next = new Session(2, data);
@@ -118,7 +118,7 @@ public class PlayGamesTests
 		Assert.Equal(1, Count(session, "Play Games: score 500 posted"));
 		Assert.Equal(1, Count(session, "Play Games: score 1 posted"));
 		Assert.Equal(500, Host.LeaderboardScores[board]);
-		Assert.Contains(Host.LeaderboardScores, kv => kv.Key != board && kv.Value == 1);
+		Assert.Equal(1, Host.LeaderboardScores.Count(kv => kv.Key != board && kv.Value == 1));
 
 		Game.GetUserData().SetHiScore(650);
 		Game.PostScore();

@@ -38,12 +38,12 @@ public class RunTests
 		{
 			data = first.DataPath;
 			first.FlyIn();
-			Assert.True(GameHud.GetInstance().GetMessageBox().IsOpen());
+			Assert.True(first.MessageShown());
 			Game.GetUserData().Save();
 		}
 		using Session second = new Session(2, data);
 		second.FlyIn();
-		Assert.False(GameHud.GetInstance().GetMessageBox().IsOpen());
+		Assert.False(second.MessageShown());
 	}
 
 	[Fact]

@@ -221,6 +221,12 @@ public sealed class Session : IDisposable
 		return Host.Live<T>().Find(c => c.name == name);
 	}
 
+	// What the game shows of its message box: the panel.
+	public bool MessageShown()
+	{
+		return Find<UnityEngine.UI.RawImage>("MessagePanel").gameObject.activeSelf;
+	}
+
 	public void Dispose()
 	{
 		Host.Printed -= Lines.Add;

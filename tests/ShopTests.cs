@@ -39,6 +39,6 @@ public class ShopTests
 		Assert.Contains("Unity IAP: purchase of world_water failed (PurchasingUnavailable)", session.Lines);
 		Assert.False(Iap.IsPurchased("world_water"));
 		Assert.False(Game.GetUserData().HasAnyIAP());
-		Assert.False(GameHud.GetInstance().GetMessageBox().IsOpen());
+		Assert.False(session.MessageShown());
 	}
 }
