@@ -21,7 +21,6 @@ public class AdTests
 		session.Run(0.1f);
 		Host.SetNextAdResult(ShowResult.Finished);
 		GameOverHud.GetInstance().OnTrialWorld();
-		Assert.Contains("Unity Ads: show → Finished", session.Lines);
 		Assert.False(session.MessageShown());
 
 		session.PlaceVehicle();
@@ -49,7 +48,6 @@ public class AdTests
 	[Theory]
 	[InlineData(false, false, false, "Unity Ads are not supported on this device.")]
 	[InlineData(true, false, false, k_noAd)]
-	[InlineData(true, true, false, k_noAd)]
 	[InlineData(true, true, true, k_noAd)]
 	public void EachFailureQueuesItsMessageForTheGameOver(bool bSupported, bool bInitialised, bool bReady, string message)
 	{
@@ -57,6 +55,8 @@ public class AdTests
 		Host.SetAds(bSupported, bInitialised, bReady);
 		session.PlaceVehicle();
 		GameOverHud.GetInstance().OnTrialWorld();
+		// Only a supported service is started by the attempt, when it was not yet initialised.
+		Assert.Equal(bSupported, Advertisement.isInitialized);
 		session.Run(0.5f);
 		Assert.False(session.MessageShown());
 

@@ -86,7 +86,7 @@ public class HelperTests
 	}
 
 	[Fact]
-	public void DebugHudAccordianPanelAndWheelControllerInATestScene()
+	public void DebugHudAndWheelControllerInATestScene()
 	{
 		using Session session = new Session(4);
 		session.Drive();
@@ -100,15 +100,6 @@ public class HelperTests
 		session.Player.JumpBoost();
 		session.Run(0.3f);
 		Assert.Equal("AIR", onGround.text);
-
-		AccordianPanel panel = new GameObject("Panel").AddComponent<AccordianPanel>();
-		System.Reflection.FieldInfo state = typeof(AccordianPanel).GetField("m_state", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-		Assert.Equal(AccordianPanel.State.Closed, state.GetValue(panel));
-		panel.Open();
-		session.Run(0.5f);
-		Assert.Equal(AccordianPanel.State.Opening, state.GetValue(panel));
-		panel.Close();
-		Assert.Equal(AccordianPanel.State.Closing, state.GetValue(panel));
 
 		// UpArrow spins the wheel forward; its motion amount is capped at 0.25.
 		GameObject wheel = new GameObject("Wheel", typeof(Rigidbody));

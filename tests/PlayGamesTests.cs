@@ -58,7 +58,6 @@ public class PlayGamesTests
 		{
 			data = first.DataPath;
 			first.FlyIn();
-			Game.GetUserData().Save();
 			Assert.Equal(UserData.k_nPlatformLoginAccepted, SavedAutoLogin());
 		}
 		using (Session failing = new Session(2, data, true))

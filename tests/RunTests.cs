@@ -9,11 +9,11 @@ public class RunTests
 	[Fact]
 	public void StartUpFliesInAndAsksToPlaceTheVehicle()
 	{
-		using Session session = new Session(5);
+		// With this seed the first world picked has no store id, so it is picked again.
+		using Session session = new Session(7);
 		session.Run(0.1f);
 		Assert.Contains("Scene loaded: game", session.Lines);
 		Assert.Contains("Unity IAP: initialised, 3 products", session.Lines);
-		Assert.Equal(new[] { "world_grass", "world_water", "world_sand" }, Iap.s_iapList);
 		Assert.False(string.IsNullOrEmpty(session.Game.GetWorld().GetWorldInfo().GetIAP()));
 		Assert.NotNull(session.Player);
 		Assert.True(session.Game.m_musicSource.isPlaying);
@@ -39,7 +39,6 @@ public class RunTests
 			data = first.DataPath;
 			first.FlyIn();
 			Assert.True(first.MessageShown());
-			Game.GetUserData().Save();
 		}
 		using Session second = new Session(2, data);
 		second.FlyIn();

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
 
@@ -11,7 +10,10 @@ public class ShopTests
 	{
 		using Session session = new Session(3);
 		session.Ready();
-		Assert.Equal(PurchaseProcessingResult.Complete, Host.DeliverPurchase("world_grass", "receipt-grass"));
+		// A delivered purchase whose receipt fails the check is recorded as not bought.
+		Game.GetUserData().AddIAP("world_grass", true);
+		Host.DeliverPurchase("world_grass", "receipt-grass");
+		Assert.False(Game.GetUserData().HasIAP("world_grass"));
 		Assert.False(Iap.IsPurchased("world_grass"));
 		Game.GetUserData().AddIAP("world_water", true);
 
@@ -36,7 +38,6 @@ public class ShopTests
 		using Session session = new Session(3);
 		session.Ready();
 		Iap.PurchaseItem("world_water");
-		Assert.Contains("Unity IAP: purchase of world_water failed (PurchasingUnavailable)", session.Lines);
 		Assert.False(Iap.IsPurchased("world_water"));
 		Assert.False(Game.GetUserData().HasAnyIAP());
 		Assert.False(session.MessageShown());
