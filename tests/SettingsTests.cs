@@ -26,10 +26,15 @@ public class SettingsTests
 			Assert.Equal(0, session.Game.GetWorldMesh().GetObjectCount());
 			Vector3 respawn = session.Game.GetWorld().GetRespawnTransform().position;
 			session.RunUntil(() => (session.Player.GetPosition() - respawn).magnitude < 1.0f, 2.0f, "move to the respawn point");
+			Assert.Equal(session.Player.GetPosition().x, Camera.main.transform.position.x, 1);
 			session.Click("Recording");
+			session.Click("CameraFollow");
 			session.Run(0.1f);
 			Assert.Equal("0.3", session.Find<Text>("VolumeValue").text);
 			session.Click("menu_button");
+			// Not following in x, the camera keeps to the side where the scene placed it.
+			session.Run(1.0f);
+			Assert.Equal(session.Player.GetPosition().x + 1.0f, Camera.main.transform.position.x, 1);
 			Assert.Equal(0.3f, Game.GetVolume());
 			Assert.Equal(0.5f, session.Game.m_musicSource.volume);
 			Assert.False(session.Game.IsUserRecordingEnabled());
