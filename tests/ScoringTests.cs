@@ -21,7 +21,7 @@ public class ScoringTests
 	}
 
 	[Fact]
-	public void PassingUnderAnObjectAndJumpingAreAnnounced()
+	public void PassingUnderOverAndBesideObjectsAndJumpingAreAnnounced()
 	{
 		using Session session = new Session(3).Drive();
 		Text announcer = session.Find<Text>("Announcer");
@@ -35,6 +35,14 @@ public class ScoringTests
 		session.Run(0.2f);
 		Assert.True(Points(points) > 200, points.text);
 		Assert.Equal(new Color(0.0f, 1.0f, 0.0f), points.color);
+		session.RunUntil(() => !announcer.enabled, 4.0f, "announcer idle");
+
+		// A rock just beside the path, then the arch sunk below it: Over outranks Near Miss.
+		Place(session, 0, 1.0f, 0.0f).transform.position += Vector3.right * 0.45f;
+		Place(session, 1, 2.0f, -0.5f);
+		session.RunUntil(() => announcer.text == "Near Miss", 1.0f, "near miss");
+		Assert.Equal("20 pts", points.text);
+		session.RunUntil(() => announcer.text == "Over", 1.0f, "over");
 		session.RunUntil(() => !announcer.enabled, 4.0f, "announcer idle");
 
 		Rigidbody body = session.Player.GetComponentInChildren<Rigidbody>();
