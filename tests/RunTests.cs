@@ -101,5 +101,32 @@ public class RunTests
 		session.RunUntil(() => prompt.text.Contains("Reset World in 1"), 4.5f, "countdown to 1");
 		session.RunUntil(() => prompt.text == "TAP TO PLACE VEHICLE", 1.5f, "reset");
 		Assert.Equal(0, session.Game.GetWorldMesh().GetObjectCount());
+
+		// Lifted a metre and turned over, the next run lands upside down: "Flipped!", exploding at once.
+		session.PlaceVehicle();
+		session.Run(1.0f);
+		Transform body = session.Find<Rigidbody>("Physics").transform;
+		body.position += body.up;
+		body.rotation = Quaternion.AngleAxis(180.0f, body.forward) * body.rotation;
+		session.RunUntil(() => session.Player.GetState() == Player.State.Crashed, 1.0f, "flip crash");
+		Assert.Equal("Flipped!", session.Find<Text>("GameOverMessage").text);
+		session.RunUntil(() => session.Player.IsExploded(), 0.05f, "explosion at once");
+	}
+
+	[Fact]
+	public void HeadOnHitCrashesWithinItsWindowAndExplodesAtOnce()
+	{
+		// A rock set upright just ahead of the climbing vehicle is hit head-on: the run ends within
+		// the 0.2 s window after the hit, not after the full stuck time (0.5 s), and the body
+		// explodes at once.
+		using Session session = new Session(3);
+		session.Drive();
+		session.Run(1.0f);
+		Transform rock = session.ObstacleAhead(0, 0.6f).transform;
+		Vector3 up = new Vector3(0, rock.position.y, rock.position.z).normalized;
+		rock.rotation = Quaternion.LookRotation(Vector3.Cross(Vector3.right, up), up);
+		session.RunUntil(() => session.Player.GetState() == Player.State.Crashed, 0.3f, "head-on crash");
+		Assert.Equal("Stuck!", session.Find<Text>("GameOverMessage").text);
+		session.RunUntil(() => session.Player.IsExploded(), 0.05f, "explosion at once");
 	}
 }
