@@ -120,7 +120,6 @@ namespace UnityEngine
 
 		public static Quaternion Euler(Vector3 euler) { return Euler(euler.x, euler.y, euler.z); }
 
-
 		public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
 		{
 			Vector3 f = forward.normalized;
@@ -245,7 +244,6 @@ namespace UnityEngine
 			Vector3 t = Vector3.Cross(u, v) * 2.0f;
 			return v + t * q.w + Vector3.Cross(u, t);
 		}
-
 	}
 
 	public struct Color
@@ -261,7 +259,6 @@ namespace UnityEngine
 		public static Color red { get { return new Color(1, 0, 0); } }
 		public static Color yellow { get { return new Color(1, 0.92f, 0.016f); } }
 		public static Color magenta { get { return new Color(1, 0, 1); } }
-
 	}
 
 	public struct Color32
@@ -317,6 +314,5 @@ namespace UnityEngine
 		public static int Range(int min, int max) { return max <= min ? min : s_random.Next(min, max); }
 
 		public static float RandomRange(float min, float max) { return Range(min, max); }
-
 	}
 }

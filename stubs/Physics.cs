@@ -1014,7 +1014,6 @@ namespace UnityEngine
 			return 0.01f * radius + 1e-4f;
 		}
 
-
 		/// <summary>
 		/// After each fixed step's FixedUpdates: every live body on an active object moves and is
 		/// kept out of the other colliders; then its behaviours hear of the contacts.

@@ -38,7 +38,7 @@ public class ScoringTests
 		session.RunUntil(() => !announcer.enabled, 4.0f, "announcer idle");
 
 		// A rock just beside the path, then the arch sunk below it: Over outranks Near Miss.
-		Place(session, 0, 1.0f, 0.0f).transform.position += Vector3.right * 0.45f;
+		session.ObstacleAhead(0, 1.0f).transform.position += Vector3.right * 0.45f;
 		Place(session, 1, 2.0f, -0.5f);
 		session.RunUntil(() => announcer.text == "Near Miss", 1.0f, "near miss");
 		Assert.Equal("20 pts", points.text);
