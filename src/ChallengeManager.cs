@@ -70,13 +70,12 @@ public class ChallengeManager
         {
             case Type.JumpObject:
                 // Goals at rank 3: jump (int)(2 + 2.1) = 4, near miss 9, under and huge air max(1,
-                // 1.5) = 1.5, pickups (9 + 4 + 4) * 0.33333 ≈ 5.67. At rank 0 the near-miss goal
-                // is 0, so IsComplete is true on the next Update.
+                // 1.5) = 1.5, pickups (9 + 4 + 4) * 0.33333 ≈ 5.67. Every goal is at least 1.
                 m_currentChallenge.fGoal.Set((int)(2 + m_nRank.Get() * 0.7f));
                 break;
 
             case Type.NearMissObject:
-                m_currentChallenge.fGoal.Set(m_nRank.Get() * 3.0f);
+                m_currentChallenge.fGoal.Set(Mathf.Max(1.0f, m_nRank.Get() * 3.0f));
                 break;
 
             case Type.UnderObject:

@@ -21,9 +21,16 @@ public class ChallengeTests
 		session.Ready();
 		ParticleSystem cannon = session.Find<ParticleSystem>("CannonLeft");
 		Assert.False(cannon.isPlaying);
-		// At rank 0 the near-miss goal is 0: the completion, with no event before it, fires the cannon.
+		// At rank 0 the near-miss goal is still 1, so nothing completes without play.
 		ChallengeManager.SetRank(0);
 		PickChallenge(ChallengeManager.Type.NearMissObject);
+		Assert.Equal(1.0f, ChallengeManager.GetGoal());
+		session.Run(0.1f);
+		Assert.Equal(0, ChallengeManager.GetRank());
+		// With only the new-challenge celebration on, the completion itself fires the cannon.
+		Scenes.Set(session.Game, "m_nCelebrationFlags", Game.knCelebrationFlagNewChallenge);
+		Assert.True(ChallengeManager.AddNearMiss());
+		Assert.False(cannon.isPlaying);
 		session.Run(0.1f);
 		Assert.Equal(1, ChallengeManager.GetRank());
 		Assert.True(cannon.isPlaying);
