@@ -276,8 +276,7 @@ public class Game : MonoBehaviour
                 string strWorldIAP = worldInfo.GetIAP();
                 // Re-rolls while the picked world has an empty or null IAP string, so the starting
                 // world is always one that carries an IAP value. After more than three re-rolls
-                // each pass uses the first entry; if that one also has no IAP value the loop never
-                // exits.
+                // the entries are taken in order, from the first, until one has an IAP value.
                 while (strWorldIAP == null || strWorldIAP.Length < 1)
                 {
                     worldInfo = m_worldInfoList[UnityEngine.Random.Range(0, m_worldInfoList.Length)];
@@ -285,7 +284,7 @@ public class Game : MonoBehaviour
                     ++nSafeMax;
                     if (nSafeMax > 3)
                     {
-                        worldInfo = m_worldInfoList[0];
+                        worldInfo = m_worldInfoList[(nSafeMax - 4) % m_worldInfoList.Length];
                         strWorldIAP = worldInfo.GetIAP();
                     }
                 }

@@ -223,8 +223,10 @@ public class Player : MonoBehaviour {
     public void OnScreenResize() {
         // Scales screen pixels by dpi so a given physical finger movement steers the same on any
         // screen.
-        m_v3PressScale.x = 2.0f * (m_fTouchSensitivity / 96.0f) / Screen.dpi;
-        m_v3PressScale.y = 2.0f * (m_fTouchSensitivity / 96.0f) / Screen.dpi;
+        // A platform that cannot tell its density reports 0; the 96 dpi reference stands in then.
+        float fDpi = Screen.dpi > 0.0f ? Screen.dpi : 96.0f;
+        m_v3PressScale.x = 2.0f * (m_fTouchSensitivity / 96.0f) / fDpi;
+        m_v3PressScale.y = 2.0f * (m_fTouchSensitivity / 96.0f) / fDpi;
     }
 
     private void ClearJumpStats() {
@@ -301,7 +303,7 @@ public class Player : MonoBehaviour {
                 float fTest = fTurn + fWind;
                 if (fTest < 0.0f) {
                     fTurn = 0.0f;
-                    fWind -= fTest;
+                    fWind = fTest;
                 } else {
                     fTurn += fWind;
                 }
@@ -309,7 +311,7 @@ public class Player : MonoBehaviour {
                 float fTest = fTurn + fWind;
                 if (fTest > 0.0f) {
                     fTurn = 0.0f;
-                    fWind -= fTest;
+                    fWind = fTest;
                 } else {
                     fTurn += fWind;
                 }
@@ -1011,6 +1013,7 @@ public class Player : MonoBehaviour {
 
     private void FixedUpdateCrashed() {
         ApplyGravity();
+        m_fStateTime += Time.fixedDeltaTime;
 
         if (m_fExplosionTime > 0.0f) {
             m_fExplosionTime -= Time.fixedDeltaTime;

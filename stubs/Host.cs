@@ -65,6 +65,11 @@ namespace UnityEngine
 			Screen.safeArea = safeArea;
 		}
 
+		public static void SetDpi(float dpi)
+		{
+			Screen.dpi = dpi;
+		}
+
 		public static void SetDataPath(string path)
 		{
 			Application.persistentDataPath = path;
@@ -163,6 +168,7 @@ namespace UnityEngine
 			Time.timeScale = 1.0f;
 			Time.s_fixedAccumulator = 0.0f;
 			Time.s_time = 0.0f;
+			Screen.dpi = 400.0f;
 			PlayerPrefs.s_strings.Clear();
 			Application.s_quit = false;
 			s_exceptions.Clear();

@@ -34,5 +34,17 @@ public class LayoutTests
 		Assert.Equal(0.5f, Runner.FindUi("restart_button").transform.localScale.x, 4);
 		Assert.Equal(new Vector3(1163, 87, 0.1f), At("garage_button"));
 		Assert.Equal(new Vector3(1112, 608, 0), At("achievement_button_02"));
+
+		// A screen that cannot tell its density still steers by a drag.
+		Host.SetDpi(0.0f);
+		Host.SetScreen(1080, 1920);
+		session.PlaceVehicle();
+		float x = session.Player.GetPosition().x;
+		Host.MouseDown(540, 300);
+		session.Run(0.1f);
+		Host.MouseMove(500, 300);
+		session.Run(1.0f);
+		Host.MouseUp();
+		Assert.InRange(session.Player.GetPosition().x, x - 5.0f, x - 0.1f);
 	}
 }

@@ -1,4 +1,6 @@
 using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -28,6 +30,22 @@ public class RunTests
 		Assert.True(session.Find<Text>("Continue").gameObject.activeInHierarchy);
 		Assert.Equal("TAP TO PLACE VEHICLE", session.Find<Text>("Continue").text);
 		Assert.True(File.Exists(session.SaveFile));
+	}
+
+	[Fact]
+	public void StartUpWithAWorldWithoutAStoreIdListedFirstStillStarts()
+	{
+		// The world without a store id listed first; with this seed the first five picks land on it.
+		using Session session = new Session(19);
+		MethodInfo build = typeof(Scenes).GetMethod("BuildGame", BindingFlags.NonPublic | BindingFlags.Static);
+		Host.RegisterScene("game", () =>
+		{
+			build.Invoke(null, null);
+			WorldInfo[] worlds = (WorldInfo[])typeof(Game).GetField("m_worldInfoList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Host.Live<Game>()[0]);
+			(worlds[0], worlds[2]) = (worlds[2], worlds[0]);
+		});
+		Assert.True(Task.Run(() => session.Run(0.1f)).Wait(10000), "start-up ends");
+		Assert.Equal("Water", session.Game.GetWorld().GetWorldInfo().GetName());
 	}
 
 	[Fact]
@@ -74,6 +92,35 @@ public class RunTests
 		Assert.InRange(new Vector3(0, up.y, up.z).magnitude, Scenes.k_fWorldRadius - 0.5f, Scenes.k_fWorldRadius + 1.0f);
 	}
 
+	// How far the vehicle drifts in a second of the strongest left wind the game picks, the finger
+	// held a little to the right of where it pressed.
+	static float WindDrift(float fDrag)
+	{
+		using Session session = new Session(4);
+		session.Drive();
+		session.Run(1.5f);
+		World world = session.Game.GetWorld();
+		Scenes.Set(world, "m_v3Wind", new Vector3(-2, 0, 0));
+		Scenes.Set(world, "m_v3DesiredWind", new Vector3(-2, 0, 0));
+		Scenes.Set(world, "m_fWindTimer", 1000.0f);
+		float x = session.Player.GetPosition().x;
+		Host.MouseDown(540, 300);
+		session.Run(0.05f);
+		Host.MouseMove(540 + fDrag, 300);
+		session.Run(1.0f);
+		Host.MouseUp();
+		return session.Player.GetPosition().x - x;
+	}
+
+	[Fact]
+	public void SteeringAgainstAStrongerWindTakesOffSomeOfItsDrift()
+	{
+		float fLight = WindDrift(0.1f);
+		float fHarder = WindDrift(0.5f);
+		Assert.True(fLight < -0.3f, "drifts with the wind");
+		Assert.True(fHarder > fLight + 0.1f, "steering harder drifts less");
+	}
+
 	[Fact]
 	public void HeadOnHitCrashesAndTheGameOverCountsDownToAWorldReset()
 	{
@@ -85,6 +132,9 @@ public class RunTests
 		Assert.Equal("Stuck!", session.Find<Text>("GameOverMessage").text);
 		Assert.True(GameOverHud.GetInstance().gameObject.activeSelf);
 		session.RunUntil(() => session.Player.IsExploded(), 1.0f, "explosion");
+		// Half a second into the crash the drawn vehicle turns with the physics body.
+		session.Run(0.5f);
+		Assert.Equal(0.0f, Quaternion.Angle(session.Find<Rigidbody>("Physics").transform.rotation, session.Player.GetRenderObject().transform.rotation), 2);
 
 		// The hi-score is kept, saved, shown and posted; so is the rank.
 		Assert.Equal(nScore, Game.GetUserData().GetHiScore());
