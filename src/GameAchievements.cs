@@ -60,8 +60,8 @@ public class GameAchievements
 	{
 		if(Social.Active.localUser.authenticated)
 		{
-			// The results arrive in a callback, and each one overwrites local progress without
-			// reporting it back.
+			// The results arrive in a callback; each one raises local progress, never lowers it, and
+			// is not reported back.
 			Social.Active.LoadAchievements((achievements) => AchievementsLoaded(achievements));
 		}
 	}
@@ -113,8 +113,9 @@ public class GameAchievements
 				}
 				else
 				{
-					// Progress truncates toward zero, e.g. 200 steps at 33.9 percent gives 67.
-					s_arrAchievements[i].progress = (int)((double)s_arrAchievements[i].steps * percent * 0.01);
+					// Progress truncates toward zero, e.g. 200 steps at 33.9 percent gives 67. A lower
+					// percent, such as a fetch older than unreported local steps, keeps the local count.
+					s_arrAchievements[i].progress = Mathf.Max(s_arrAchievements[i].progress, (int)((double)s_arrAchievements[i].steps * percent * 0.01));
 				}
 
 				if (report && Social.localUser.authenticated)

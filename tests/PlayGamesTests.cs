@@ -141,6 +141,22 @@ public class PlayGamesTests
 		session.Run(1.0f);
 		session.CrashAhead();
 		Assert.Contains("Play Games: achievement progress 50.5%", session.Lines);
+
+		// A run while signed out counts only here; the fetch after the next sign-in is older and
+		// lower, and keeps it.
+		Host.SignOut();
+		session.Run(0.1f);
+		session.Player.Respawn();
+		session.Run(0.5f);
+		session.Player.Crash("Stuck!");
+		session.RunUntil(() => Runner.FindUi("achievement_button_02") != null, 5.0f, "game over buttons");
+		session.Click("achievement_button_02");
+		session.Run(0.1f);
+		Assert.True(Host.SignedIn);
+		session.Player.Respawn();
+		session.Run(0.5f);
+		session.Player.Crash("Stuck!");
+		Assert.Contains("Play Games: achievement progress 51.5%", session.Lines);
 	}
 
 	[Fact]
