@@ -24,13 +24,17 @@ public class WorldDirectionalLight : MonoBehaviour
 			m_tempObject.transform.LookAt(Vector3.zero, v3.normalized);
 			// The light's rotation at Start, relative to the frame facing the centre from the
 			// target, is kept as the offset.
-			m_rotationOffset = transform.rotation * Quaternion.Inverse(m_tempObject.transform.rotation);
+			m_rotationOffset = Quaternion.Inverse(m_tempObject.transform.rotation) * transform.rotation;
 		}
 	}
 
 	// Update is called once per frame
 	void Update()
 	{
+		if (m_target == null)
+		{
+			return;
+		}
 		// Only the target's y and z count; x is dropped so the light turns about the x axis alone.
 		Vector3 v3 = m_target.position;
 		v3.x = 0;

@@ -50,8 +50,12 @@ public class HelperTests
 	public void LightAndVehiclePartsFollowTheRun()
 	{
 		using Session session = new Session(4);
-		session.Ready();
+		// On the first frames, the vehicle still at the respawn point, the light keeps the angle the
+		// scene gave it.
+		session.Run(0.05f);
 		Transform light = session.Find<WorldDirectionalLight>("Directional Light").transform;
+		Assert.InRange(Quaternion.Angle(Quaternion.Euler(50, -30, 0), light.rotation), 0.0f, 0.1f);
+		session.Ready();
 		Quaternion lightBefore = light.rotation;
 		Vector3 before = session.Player.GetPosition();
 		Transform fan = session.Find<RotateWithSpeed>("Fan").transform;
