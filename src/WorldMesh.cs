@@ -362,6 +362,18 @@ public class WorldMesh : MonoBehaviour
         // immediately.
         Game.GetInstance().OnWorldMeshChanged();
     }
+
+    void OnDestroy()
+    {
+        // The object clones are released here, on the main thread. Start makes the list.
+        if ( m_objectList != null )
+        {
+            for ( int nIndex = 0; nIndex < k_nMaxObjects; nIndex++ )
+            {
+                m_objectList[nIndex].Destroy();
+            }
+        }
+    }
     
     // Update is called once per frame
     void Update()
@@ -542,7 +554,7 @@ public class WorldMesh : MonoBehaviour
                         else
                         {
                             
-                            v3SpawnPosition.x = Random.RandomRange(-m_fScaledWidth + 0.2f, m_fScaledWidth - 0.2f);
+                            v3SpawnPosition.x = Random.RandomRange(-m_fScaledWidth * 0.5f + 0.2f, m_fScaledWidth * 0.5f - 0.2f);
                         }
                         m_objectList[m_nCurrentObject].SetPositionDir(v3SpawnPosition);
                         m_objectList[m_nCurrentObject].SetSector(nSectorUpdate);
@@ -585,7 +597,7 @@ public class WorldMesh : MonoBehaviour
                             // Activate object so it updates along with the mesh
                             m_objectList[m_nCurrentObject].Activate();
                             Vector3 v3SpawnPosition = -Camera.main.transform.position;
-                            v3SpawnPosition.x = Random.RandomRange(-m_fScaledWidth + 0.1f, m_fScaledWidth - 0.1f);
+                            v3SpawnPosition.x = Random.RandomRange(-m_fScaledWidth * 0.5f + 0.1f, m_fScaledWidth * 0.5f - 0.1f);
                             m_objectList[m_nCurrentObject].SetPositionDir(v3SpawnPosition);
                             m_objectList[m_nCurrentObject].SetSector(nSectorUpdate);
                             m_objectList[m_nCurrentObject].SetObject(gameObject);
@@ -618,7 +630,7 @@ public class WorldMesh : MonoBehaviour
                             // Activate object so it updates along with the mesh
                             m_objectList[m_nCurrentObject].Activate();
                             Vector3 v3SpawnPosition = -Camera.main.transform.position;
-                            v3SpawnPosition.x = Random.RandomRange(-m_fScaledWidth + 0.1f, m_fScaledWidth - 0.1f);
+                            v3SpawnPosition.x = Random.RandomRange(-m_fScaledWidth * 0.5f + 0.1f, m_fScaledWidth * 0.5f - 0.1f);
                             m_objectList[m_nCurrentObject].SetPositionDir(v3SpawnPosition);
                             m_objectList[m_nCurrentObject].SetSector(nSectorUpdate);
                             m_objectList[m_nCurrentObject].SetObject(gameObject);
@@ -784,7 +796,7 @@ public class WorldMesh : MonoBehaviour
         float fRadians = Random.Range(0, Mathf.PI * 2.0f);
         Vector3 v3Normal = new Vector3(0.0f, Mathf.Sin( fRadians ), Mathf.Cos(fRadians));
         Vector3 v3SpawnPos = v3Normal * GetRadius() * 2.0f;
-        v3SpawnPos.x = Random.Range(-m_fScaledWidth+0.2f, m_fScaledWidth-0.2f);
+        v3SpawnPos.x = Random.Range(-m_fScaledWidth*0.5f+0.2f, m_fScaledWidth*0.5f-0.2f);
 
         RaycastHit rayCastHit;
 

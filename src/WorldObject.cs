@@ -19,15 +19,10 @@ public class WorldObject
     private float m_fSpawnPositionScale = 1.0f;
 
     /// <summary>
-    /// The finalizer runs on the garbage collector's thread, where calling into the Unity Object
-    /// API is not allowed.
+    /// Destroys the managed clone. WorldMesh calls it from OnDestroy, on the main thread: a
+    /// finalizer runs on the garbage collector's thread, where the Unity Object API is not allowed.
     /// </summary>
-    ~WorldObject()
-    {
-        Destroy();
-    }
-
-    private void Destroy()
+    public void Destroy()
     {
         if ( m_gameObject && m_bManaged )
         {

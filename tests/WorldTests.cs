@@ -57,6 +57,13 @@ public class WorldTests
 		Assert.NotEqual(wind, session.Game.GetWorld().GetWindVelocity(Vector3.forward, Vector3.up));
 
 		List<Transform>[] spawned = Spawned();
+		// Every object spawned lands on the tube, none past its edges.
+		int nOnTube = 0;
+		foreach (List<Transform> list in spawned)
+		{
+			nOnTube += list.Count;
+		}
+		Assert.Equal(session.Game.GetWorldMesh().GetObjectCount(), nOnTube);
 		Assert.NotEmpty(spawned[0]);
 		foreach (Transform rock in spawned[0])
 		{
