@@ -28,10 +28,12 @@ public class BRIVOBEXWheelRenderer : MonoBehaviour
 		m_v3BasePos	= transform.localPosition;
 
 
-		// Without a physics wheel Update would fail, so the component removes itself.
+		// Without a physics wheel Update would fail, so the component turns off at once and
+		// removes itself at the end of the frame.
 		if ( m_physicsWheel == null )
 		{
 			// Destroy this component if we have no associated physics wheel
+			enabled = false;
 			Destroy( this );
 		}
 	}

@@ -57,15 +57,15 @@ public class Cabinet : MonoBehaviour
         }
         else if (m_eState == State.Transition)
         {
-            // The pose is reset every frame, so the lerp below always starts from the start pose
-            // and never compounds across frames.
-            transform.position = m_v3StartWorldPos;
-            transform.rotation = m_qStartWorldRotation;
-
             // Example: 0.05 s of fly-in remaining gives 0.95.
             m_fTimer = 1.0f - m_gameCamera.GetFlyInTimeRemaining();
             if (m_fTimer < 1.0f)
             {
+                // The pose is reset every frame, so the lerp below always starts from the start
+                // pose and never compounds across frames. The last frame keeps the pose reached.
+                transform.position = m_v3StartWorldPos;
+                transform.rotation = m_qStartWorldRotation;
+
                 Vector3 v3CameraNoX = Camera.main.transform.position;
                 v3CameraNoX.x = 0.0f;
 

@@ -809,7 +809,7 @@ public class GameOverHud : MonoBehaviour
             {
                 Texture2D   texture;
 
-                texture = Instantiate(Resources.Load("world_button", typeof(Texture2D))) as Texture2D;
+                texture = Resources.Load("world_button", typeof(Texture2D)) as Texture2D;
                 m_worldsButton.InitialiseCallbacks();
                 m_worldsButton.SetTexture(texture);
                 m_worldsButton.m_OnPointerClick.AddListener(OnWorldsPressed);
@@ -940,7 +940,7 @@ public class GameOverHud : MonoBehaviour
             {
                 Texture2D   texture;
 
-                texture = Instantiate(Resources.Load("garage_button", typeof(Texture2D))) as Texture2D;
+                texture = Resources.Load("garage_button", typeof(Texture2D)) as Texture2D;
                 m_garageButton.InitialiseCallbacks();
                 m_garageButton.SetTexture(texture);
                 m_garageButton.m_OnPointerClick.AddListener(OnGaragePressed);

@@ -64,8 +64,10 @@ public class PFloat
 
     public float GetInt()
     {
+        // Get can come back up to a few thousandths off a whole value that was set, so round to 2
+        // places before truncating.
         float fVal = Get();
-        return (int)fVal;
+        return (int)System.Math.Round(fVal, 2);
     }
 
     public float GetRoundedInt()

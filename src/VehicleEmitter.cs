@@ -75,7 +75,7 @@ public class VehicleEmitter : MonoBehaviour
                     RaycastHit hitInfo;
                     // Moves the emitter to the ground point up to 10 units along the player's
                     // gravity from the wheel.
-                    if (Physics.Raycast(m_wheel.transform.position, m_player.GetGravity(), out hitInfo, 10f))
+                    if (m_player != null && Physics.Raycast(m_wheel.transform.position, m_player.GetGravity(), out hitInfo, 10f))
                     {
                         transform.position = hitInfo.point;
                     }
