@@ -85,7 +85,7 @@ public class ChallengeManager
             case Type.Pickups:
                 float fNearMiss = (m_nRank.Get() * 3.0f);
                 float fJumpOver = (int)(2 + m_nRank.Get() * 0.7f);
-                // The pickups goal is the mean of the near-miss goal and twice the jump goal.
+                // The pickups goal is the mean of three times the rank and twice the jump goal.
                 m_currentChallenge.fGoal.Set((fNearMiss + fJumpOver + fJumpOver) * 0.33333f);
                 break;
 
