@@ -33,7 +33,7 @@ public class RunTests
 	}
 
 	[Fact]
-	public void StartUpWithAWorldWithoutAStoreIdListedFirstStillStarts()
+	public async Task StartUpWithAWorldWithoutAStoreIdListedFirstStillStarts()
 	{
 		// The world without a store id listed first; with this seed the first five picks land on it.
 		using Session session = new Session(19);
@@ -44,7 +44,8 @@ public class RunTests
 			WorldInfo[] worlds = (WorldInfo[])typeof(Game).GetField("m_worldInfoList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Host.Live<Game>()[0]);
 			(worlds[0], worlds[2]) = (worlds[2], worlds[0]);
 		});
-		Assert.True(Task.Run(() => session.Run(0.1f)).Wait(10000), "start-up ends");
+		Task start = Task.Run(() => session.Run(0.1f));
+		Assert.True(await Task.WhenAny(start, Task.Delay(10000)) == start, "start-up ends");
 		Assert.Equal("Water", session.Game.GetWorld().GetWorldInfo().GetName());
 	}
 
