@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -41,8 +42,8 @@ public class RunTests
 		Host.RegisterScene("game", () =>
 		{
 			build.Invoke(null, null);
-			WorldInfo[] worlds = (WorldInfo[])typeof(Game).GetField("m_worldInfoList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Host.Live<Game>()[0]);
-			(worlds[0], worlds[2]) = (worlds[2], worlds[0]);
+			List<WorldInfo> worlds = Host.Live<WorldInfo>();
+			Scenes.Set(Host.Live<Game>()[0], "m_worldInfoList", new[] { worlds[2], worlds[1], worlds[0] });
 		});
 		Task start = Task.Run(() => session.Run(0.1f));
 		Assert.True(await Task.WhenAny(start, Task.Delay(10000)) == start, "start-up ends");
