@@ -128,7 +128,7 @@ public class BRIVOBEXWheelRenderer : MonoBehaviour
 								,	-playerRenderObject.transform.up
 								,	out m_groundHitInfo
 								,	m_suspensionLength + 1.0f + m_radius
-								,	1280
+								,	Game.knLayerAllTerrainMask
 								);
 
 		if ( bDidIntersect )

@@ -144,7 +144,7 @@ public class Player : MonoBehaviour {
         m_nWheelCount = m_wheels.Length;
         for (int c = 0; c < m_nWheelCount; c++) {
             // Wheels and ground rays use layers 8 and 10, the surfaces that count as ground.
-            m_wheels[c].SetGroundLayerMask(1 << 8 | 1 << 10);
+            m_wheels[c].SetGroundLayerMask(Game.knLayerAllTerrainMask);
             m_wheels[c].SetParent(m_rigidBody, this);
         }
 
@@ -487,14 +487,14 @@ public class Player : MonoBehaviour {
 
         if (camera.GetMode() != GameCamera.Mode.CameraLocked && m_eTeleportState == TeleportState.None) {
             RaycastHit hitInfo;
-            bool bHit = Physics.Raycast(m_rigidBody.transform.position, m_v3Gravity, out hitInfo, 1000.0f, 1 << 8 | 1 << 10);
+            bool bHit = Physics.Raycast(m_rigidBody.transform.position, m_v3Gravity, out hitInfo, 1000.0f, Game.knLayerAllTerrainMask);
             Vector3 v3NewTarget = hitInfo.point;
 
             // Teleports across when the body is far from the axis, past the track edge, or when
             // the ground below it is hidden from the camera by layer 11.
             if (m_fRadiusSqrd > 2000.0f
                 || Mathf.Abs(m_rigidBody.transform.position.x) > worldMesh.GetWidth() * 0.5f
-                || (bHit && Physics.Raycast(camera.transform.position, (v3NewTarget - camera.transform.position).normalized, out hitInfo, 1000.0f, 1 << 11))) {
+                || (bHit && Physics.Raycast(camera.transform.position, (v3NewTarget - camera.transform.position).normalized, out hitInfo, 1000.0f, Game.knLayerCabinet))) {
                 float fXDirection = 1.0f;
                 if (m_rigidBody.transform.position.x > 0.0f) {
                     fXDirection = -1.0f;
@@ -827,7 +827,7 @@ public class Player : MonoBehaviour {
         // Ray starts two units above the body along the up direction so it still finds the ground
         // when the body has sunk into or just passed the surface.
         Vector3 v3Origin = m_physicsObject.transform.position - (m_v3Gravity * 2.0f);
-        if (Physics.Raycast(v3Origin, m_v3Gravity, out ray, 10000.0f, 1 << 8 | 1 << 10)) {
+        if (Physics.Raycast(v3Origin, m_v3Gravity, out ray, 10000.0f, Game.knLayerAllTerrainMask)) {
             m_v3GroundPoint = ray.point;
             m_v3GroundNormal = ray.normal;
             m_v3GroundForward = Vector3.Cross(Vector3.right, m_v3GroundNormal).normalized;
@@ -923,7 +923,7 @@ public class Player : MonoBehaviour {
         // total.
         if (m_fStuckTimer <= 0.0f) {
             RaycastHit hitInfo;
-            if (Physics.Raycast(v3ScoreOrigin, -m_v3Gravity, out hitInfo, 1000.0f, 1 << 9 | 1 << 10)) {
+            if (Physics.Raycast(v3ScoreOrigin, -m_v3Gravity, out hitInfo, 1000.0f, Game.knLayerAllObjectsMask)) {
                 if (m_ePreviousScoreType != Announcer.Priority.UnderObject) {
                     m_nPreviousScoreAmount = 0;
                     ChallengeManager.AddUnderObject();
@@ -937,7 +937,7 @@ public class Player : MonoBehaviour {
                 m_previousScoreObject = hitInfo.collider.gameObject;
 
                 AddScore(200);
-            } else if (Physics.Raycast(v3ScoreOrigin, m_v3Gravity, out hitInfo, v3ScoreOrigin.magnitude - 1.0f, 1 << 9 | 1 << 10)) {
+            } else if (Physics.Raycast(v3ScoreOrigin, m_v3Gravity, out hitInfo, v3ScoreOrigin.magnitude - 1.0f, Game.knLayerAllObjectsMask)) {
                 if (m_ePreviousScoreType != Announcer.Priority.OverObject) {
                     m_nPreviousScoreAmount = 0;
                     ChallengeManager.AddJumpOver();
@@ -950,7 +950,7 @@ public class Player : MonoBehaviour {
                 m_previousScoreObject = hitInfo.collider.gameObject;
 
                 AddScore(50);
-            } else if (Physics.Raycast(v3ScoreOrigin, Vector3.right, out hitInfo, 0.2f, 1 << 9 | 1 << 10)) {
+            } else if (Physics.Raycast(v3ScoreOrigin, Vector3.right, out hitInfo, 0.2f, Game.knLayerAllObjectsMask)) {
                 if (m_ePreviousScoreType != Announcer.Priority.NearMiss) {
                     m_nPreviousScoreAmount = 0;
                     ChallengeManager.AddNearMiss();
@@ -963,7 +963,7 @@ public class Player : MonoBehaviour {
                 m_previousScoreObject = hitInfo.collider.gameObject;
 
                 AddScore(20);
-            } else if (Physics.Raycast(v3ScoreOrigin, -Vector3.right, out hitInfo, 0.2f, 1 << 9 | 1 << 10)) {
+            } else if (Physics.Raycast(v3ScoreOrigin, -Vector3.right, out hitInfo, 0.2f, Game.knLayerAllObjectsMask)) {
                 if (m_ePreviousScoreType != Announcer.Priority.NearMiss) {
                     m_nPreviousScoreAmount = 0;
                     ChallengeManager.AddNearMiss();
@@ -1064,7 +1064,7 @@ public class Player : MonoBehaviour {
                             if (vecDelta.magnitude < 0.9f) {
                                 Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
                                 RaycastHit hit;
-                                if (Physics.Raycast(ray, out hit, 1000000000.0f, 1 << 8 | 1 << 10)) {
+                                if (Physics.Raycast(ray, out hit, 1000000000.0f, Game.knLayerAllTerrainMask)) {
                                     Vector3 v3Normal = hit.point;
                                     v3Normal.x = 0.0f;
                                     v3Normal.Normalize();
@@ -1269,7 +1269,7 @@ public class Player : MonoBehaviour {
 
                     Game game = Game.GetInstance();
                     if (game != null) {
-                        game.FirePartyCannon(4);
+                        game.FirePartyCannon(Game.knCelebrationFlagHighScore);
                     }
                 }
             }
@@ -1291,7 +1291,7 @@ public class Player : MonoBehaviour {
 
     public void OnCustomCollisionEnter(Collision collision) {
         AudioClip impact = null;
-        if (collision.gameObject.layer == 8) {
+        if (collision.gameObject.layer == Game.knLayerTerrain) {
             impact = m_impactGroundSound;
         } else {
             impact = m_impactSound;
@@ -1311,14 +1311,14 @@ public class Player : MonoBehaviour {
         }
 
         if (m_eState == State.Running && m_eTeleportState == TeleportState.None) {
-            if (collision.gameObject.layer == 8) {
+            if (collision.gameObject.layer == Game.knLayerTerrain) {
                 // Flip crash needs the roof pointing with gravity and the contact normal opposing
                 // the roof, i.e. landing upside down.
                 if (Vector3.Dot(m_rigidBody.transform.up, m_v3Gravity) > 0.0f && Vector3.Dot(m_rigidBody.transform.up, collision.contacts[0].normal) < 0.0f) {
                     m_fExplosionTime = 0.001f;
                     Crash("Flipped!", false);
                 }
-            } else if (collision.gameObject.layer == 9 && m_fInvincibleTime <= 0.0f && m_fStateTime > 0.5f && Vector3.Dot(collision.contacts[0].normal, m_v3Gravity) < 0.0f) {
+            } else if (collision.gameObject.layer == Game.knLayerObjects && m_fInvincibleTime <= 0.0f && m_fStateTime > 0.5f && Vector3.Dot(collision.contacts[0].normal, m_v3Gravity) < 0.0f) {
                 Vector3 v3Vel = m_rigidBody.velocity;
                 float fDot = Vector3.Dot(v3Vel, m_v3Gravity);
                 v3Vel += m_v3Gravity * -fDot;
@@ -1338,7 +1338,7 @@ public class Player : MonoBehaviour {
 
         // While invincible each obstacle collider is ignored once and the collision impulse is
         // undone; the list is bounded by WorldMesh.k_nMaxObjects and duplicates are skipped.
-        if (m_fInvincibleTime > 0.0f && m_nCollidersIgnoredCount < WorldMesh.k_nMaxObjects && collision.gameObject.layer == 9) {
+        if (m_fInvincibleTime > 0.0f && m_nCollidersIgnoredCount < WorldMesh.k_nMaxObjects && collision.gameObject.layer == Game.knLayerObjects) {
             int nIndex = 0;
             for (; nIndex < m_nCollidersIgnoredCount; nIndex++) {
                 if (m_collidersIgnored[nIndex] == collision.collider) {

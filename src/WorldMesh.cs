@@ -561,7 +561,7 @@ public class WorldMesh : MonoBehaviour
                         m_objectList[m_nCurrentObject].SetObject(gameObject);
                         m_objectList[m_nCurrentObject].UpdatePosition();
                         // An existing non-default layer is kept, because force is false.
-                        m_objectList[m_nCurrentObject].SetLayer(9, false);// Hazard Layer
+                        m_objectList[m_nCurrentObject].SetLayer(Game.knLayerObjects, false);// Hazard Layer
                     }
                     // The counters and the slot index advance even when no instance came back, so
                     // a failed spawn still uses up a slot.
@@ -801,9 +801,9 @@ public class WorldMesh : MonoBehaviour
         RaycastHit rayCastHit;
 
         // The ray starts at twice the radius and is cast inward over the same distance, so it can
-        // reach the axis. Mask 256 tests layer 8 only. If nothing is hit, the point in the air is
+        // reach the axis. The mask tests layer 8 only. If nothing is hit, the point in the air is
         // returned.
-        if ( Physics.Raycast(v3SpawnPos, -v3Normal, out rayCastHit, GetRadius()*2, 256) )
+        if ( Physics.Raycast(v3SpawnPos, -v3Normal, out rayCastHit, GetRadius()*2, Game.knLayerTerrainMask) )
         {
             v3SpawnPos = rayCastHit.point;
         }

@@ -106,7 +106,7 @@ public class WorldObject
 
         // The 10000-unit reach covers the 4000-unit start. Only layer 8 is hit. A miss deactivates
         // the object, but the instance is left where it was.
-        if ( Physics.Raycast(m_v3RayCastPos, -m_v3PositionDir, out rayCastHit, 10000.0f, 256 ) )
+        if ( Physics.Raycast(m_v3RayCastPos, -m_v3PositionDir, out rayCastHit, 10000.0f, Game.knLayerTerrainMask ) )
         {
             // Set the position of the game object
             m_gameObject.transform.position = rayCastHit.point + (m_v3PositionDir * m_fAdditionalHeight);
