@@ -59,7 +59,7 @@ public class Admanager
     /// </summary>
     public static void UpdateInGameOver(float fTime)
     {
-        if (s_messageToShow != ErrorMessage.None && Game.GetUiLevel() <= 0)
+        if (s_messageToShow != ErrorMessage.None && Game.GetUiLevel() <= Game.UiLevel.Full)
         {
             string text = "No advertisement could be shown.\nTry restarting the game or connecting to the internet.";
 

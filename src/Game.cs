@@ -388,11 +388,11 @@ public class Game : MonoBehaviour
             {
                 // Platform auto-login state: 1 means the last sign-in succeeded, 2 means it
                 // failed. OnFlyInComplete skips automatic sign-in while the value is 2.
-                s_userData[0].m_nPlatformAutoLogin.Set(1);
+                s_userData[0].m_nPlatformAutoLogin.Set(UserData.k_nPlatformLoginAccepted);
             }
             else
             {
-                s_userData[0].m_nPlatformAutoLogin.Set(2);
+                s_userData[0].m_nPlatformAutoLogin.Set(UserData.k_nPlatformLoginCancelled);
                 ShowSocialLoginFailureMessage();
             }
             s_userData[0].Save();
@@ -764,13 +764,13 @@ public class Game : MonoBehaviour
             int nPlatformAutoLogin = s_userData[0].m_nPlatformAutoLogin.Get();
             // A player who signed in successfully but is no longer authenticated is marked failed
             // (2), so automatic sign-in is not attempted at the next fly-in.
-            if (nPlatformAutoLogin == 1 && !Social.localUser.authenticated)
+            if (nPlatformAutoLogin == UserData.k_nPlatformLoginAccepted && !Social.localUser.authenticated)
             {
                 if (hud != null)
                 {
                     hud.UpdateLeaderboardButtons();
                 }
-                s_userData[0].m_nPlatformAutoLogin.Set(2);
+                s_userData[0].m_nPlatformAutoLogin.Set(UserData.k_nPlatformLoginCancelled);
                 s_userData[0].Save();
             }
         }
@@ -783,7 +783,7 @@ public class Game : MonoBehaviour
             {
                 gameHud.OnPauseClicked();
             }
-            else if (GetUiLevel() == 0)
+            else if (GetUiLevel() == UiLevel.Full)
             {
                 GameMessageBox messageBox = gameHud.GetMessageBox();
                 if (messageBox != null)
@@ -1219,7 +1219,7 @@ public class Game : MonoBehaviour
 
         // Automatic sign-in is skipped only when tracking is on and the last attempt failed; the
         // leaderboard and achievement buttons can still sign in by hand.
-        if (!s_bTrackPlatformLogin || s_userData[0].m_nPlatformAutoLogin.Get() != 2)
+        if (!s_bTrackPlatformLogin || s_userData[0].m_nPlatformAutoLogin.Get() != UserData.k_nPlatformLoginCancelled)
         {
             Social.Active.localUser.Authenticate(AuthenticatedSocial);
         }

@@ -1035,7 +1035,7 @@ public class Player : MonoBehaviour {
             }
         }
 
-        if (Game.GetUiLevel() > 0) {
+        if (Game.GetUiLevel() > Game.UiLevel.Full) {
             m_controlData.bIsPressed = false;
             m_nRespawnTapState = 0;
         } else if (Game.IsFlyInComplete() == true) {

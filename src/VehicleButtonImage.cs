@@ -108,7 +108,7 @@ public class VehicleButtonImage : MonoBehaviour, IPointerClickHandler, IPointerD
 	public void OnPointerDown(PointerEventData eventData)
 	{
 		// Presses are ignored while a UI level above zero is open.
-		if (Game.GetUiLevel() > 0)
+		if (Game.GetUiLevel() > Game.UiLevel.Full)
 		{
 			return;
 		}

@@ -76,7 +76,7 @@ public class WorldButtonImage : MonoBehaviour, IPointerClickHandler, IPointerDow
 	public void OnPointerDown(PointerEventData eventData)
 	{
 		// Presses are ignored while a UI level above zero is open.
-		if(Game.GetUiLevel() > 0)
+		if(Game.GetUiLevel() > Game.UiLevel.Full)
 		{
 			return;
 		}
