@@ -12,15 +12,11 @@ public class GameAchievements
 		public int progress;
     };
 
-	/// <summary>
-	/// The backing array is sized by a literal 5, so raising this limit alone lets AddAchievement
-	/// index past the end of the array.
-	/// </summary>
 	public const int s_knMaxAchievements = 5;
 
 
 	private static int s_nAchievementCount = 0;
-	private static AchievementInfo[] s_arrAchievements = new AchievementInfo[5];
+	private static AchievementInfo[] s_arrAchievements = new AchievementInfo[s_knMaxAchievements];
 	private static float s_fTimer = 0.0f;
    
     //This is where you hardcode all your achievements info
