@@ -207,8 +207,7 @@ public class UserData
 	private float ReadFloat( uint f )
 	{
 		// Stored as thousandths: 0.75 is saved as 750, so precision is 0.001.
-		float val = ( float )ReadInt( f ) / 1000.0f;
-		return val;
+		return ( float )ReadInt( f ) / 1000.0f;
 	}
 
 
@@ -257,8 +256,7 @@ public class UserData
 	{
 		// Truncates, so 0.1234 saves as 123 and reads back as 0.123.
 		int val		= ( int )( f * 1000.0f );
-		uint v0		= WriteInt( val );
-		return v0;
+		return WriteInt( val );
 	}
 
 

@@ -52,7 +52,7 @@ public class VehicleEmitter : MonoBehaviour
 				if(m_player != null)
 				{
 					// Emission stays off whenever no player was found at Start.
-					m_emitter.enableEmission = !m_player.IsOnGround() ? true : false;
+					m_emitter.enableEmission = !m_player.IsOnGround();
 				}
 				else
 				{
@@ -62,7 +62,7 @@ public class VehicleEmitter : MonoBehaviour
 			case EmitMode.OnGround:
                 if (m_player != null)
                 {
-                    m_emitter.enableEmission = m_player.IsOnGround() ? true : false;
+                    m_emitter.enableEmission = m_player.IsOnGround();
                 }
                 else
                 {
@@ -81,11 +81,11 @@ public class VehicleEmitter : MonoBehaviour
                     }
                     // With no wheel in the parents, the mode falls back to the player's ground
                     // contact.
-                    m_emitter.enableEmission = m_wheel.IsOnGround() ? true : false;
+                    m_emitter.enableEmission = m_wheel.IsOnGround();
 				}
 				else if(m_player != null)
 				{
-					m_emitter.enableEmission = m_player.IsOnGround() ? true : false;
+					m_emitter.enableEmission = m_player.IsOnGround();
 				}
                 else
                 {

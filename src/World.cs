@@ -59,7 +59,7 @@ public class World : MonoBehaviour
 		m_v3DesiredWind = v3Wind;
 
 		// Wind slower than 0.1 turns the visible wind particles off.
-		if (m_v3DesiredWind.sqrMagnitude < 0.010000001f)
+		if (m_v3DesiredWind.sqrMagnitude < 0.1f * 0.1f)
 		{
 			m_windEmitter.enableEmission = false;
 		}
