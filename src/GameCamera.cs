@@ -138,13 +138,13 @@ public class GameCamera : MonoBehaviour
 
 			float fLerp = Mathf.Sin((m_fStateTime / m_fFlyInTime) * Mathf.PI * 0.5f);
 
-			Vector3 v3DirectonA = (m_transformListIntro[2].position - m_transformListIntro[0].position);
+			Vector3 v3DirectionA = (m_transformListIntro[2].position - m_transformListIntro[0].position);
 			Vector3 v3DirectionB = (m_transformListIntro[0].position - m_transformListIntro[1].position);
 			Vector3 v3KeyPoint = m_transformListIntro[0].position;
 
-			transform.position = v3KeyPoint + v3DirectonA * fLerp;
-			Vector3 right = Vector3.Cross(v3DirectionB.normalized, v3DirectonA.normalized).normalized;
-			right = Vector3.Cross(v3DirectonA.normalized, right).normalized;			
+			transform.position = v3KeyPoint + v3DirectionA * fLerp;
+			Vector3 right = Vector3.Cross(v3DirectionB.normalized, v3DirectionA.normalized).normalized;
+			right = Vector3.Cross(v3DirectionA.normalized, right).normalized;			
 			// The sideways bend is sin(fLerp·π), which is zero at both ends, so the path starts at
 			// point 0 and ends exactly at point 2.
 			transform.position -= Vector3.Dot(v3DirectionB, right) * Mathf.Sin(fLerp * Mathf.PI) * right;
@@ -163,10 +163,10 @@ public class GameCamera : MonoBehaviour
 		groundNormal.x = 0.0f;
 		groundNormal.Normalize();
 		Vector3 forward = Vector3.Cross(groundNormal, Vector3.right).normalized;		
-		Quaternion ptr;
-		ptr = new Quaternion();
-        ptr.SetLookRotation(-forward, groundNormal);
-		Vector3 v3Target = m_target.transform.position + ptr * m_v3Offset;
+		Quaternion rotation;
+		rotation = new Quaternion();
+        rotation.SetLookRotation(-forward, groundNormal);
+		Vector3 v3Target = m_target.transform.position + rotation * m_v3Offset;
 		if (m_bFollowX)
 		{
 			v3Target.x = m_target.position.x + m_v3AdditionalOffset.x;

@@ -876,9 +876,8 @@ public class GameOverHud : MonoBehaviour
 
         currentX = Screen.width - yPos - buttonHalfWidth - horizontalOffset;
         currentY = xPos + buttonHalfHeight;
-        // xStep keeps the right-edge column position, taken before any step, for placing the
-        // garage button.
-        int   xStep = currentX;
+        // The right-edge column, taken before any step, is where the garage button goes.
+        int   garageButtonX = currentX;
 
         for (int i = 0; i < m_vehicleButtons.Length; i++)
         {
@@ -949,7 +948,7 @@ public class GameOverHud : MonoBehaviour
         }
         m_garageButton.transform.localScale = new Vector3(m_fScale, m_fScale, 1.0f);
         // The garage toggle sits at the rightmost column, level with the worlds toggle.
-        m_garageButton.transform.position = new Vector3(xStep, yPos + buttonHalfHeight + verticalOffset, 0.1f);
+        m_garageButton.transform.position = new Vector3(garageButtonX, yPos + buttonHalfHeight + verticalOffset, 0.1f);
         // The new buttons only get their bright or dim state once they exist, so this refresh has
         // to follow the rebuild.
         OnItemPurchased();

@@ -134,9 +134,8 @@ public class Player : MonoBehaviour {
 
     void Start() {
         m_rigidBody = m_physicsObject.GetComponent<Rigidbody>();
-        Vector3 v3Test = m_rigidBody.centerOfMass;
-        m_rigidBody.centerOfMass = v3Test + m_v3COMOffset;
-        PlayerRigidBody playerRigidBody = m_physicsObject.AddComponent<PlayerRigidBody>();
+        m_rigidBody.centerOfMass = m_rigidBody.centerOfMass + m_v3COMOffset;
+        m_physicsObject.AddComponent<PlayerRigidBody>();
         m_boxCollider = m_physicsObject.GetComponent<BoxCollider>();
 
         m_userData = Game.GetUserData(m_nUserId);
@@ -647,8 +646,8 @@ public class Player : MonoBehaviour {
         float fHeightFront = 0.0f;
         float fHeightBack = 0.0f;
 
-        BRIVOBEXWheel.Position leftestPosition = BRIVOBEXWheel.Position.Center;
-        float fLeftestDistance = 0.0f;
+        BRIVOBEXWheel.Position frontmostPosition = BRIVOBEXWheel.Position.Center;
+        float fFrontmostDistance = 0.0f;
 
         for (int c = 0; c < m_nWheelCount; c++) {
             int nPosition = (int)m_wheels[c].GetPosition();
@@ -675,9 +674,9 @@ public class Player : MonoBehaviour {
             }
 
             float fDistance = Vector3.Dot(v3Difference, m_v3GroundForward);
-            if (fDistance > fLeftestDistance) {
-                leftestPosition = (BRIVOBEXWheel.Position)nPosition;
-                fLeftestDistance = fDistance;
+            if (fDistance > fFrontmostDistance) {
+                frontmostPosition = (BRIVOBEXWheel.Position)nPosition;
+                fFrontmostDistance = fDistance;
             }
         }
 
@@ -686,7 +685,7 @@ public class Player : MonoBehaviour {
 
         // Roll correction is quadratic in the height difference and is skipped only when nose-up
         // with three or more wheels down.
-        if (fFrontBackScale < 0.0d || m_nOnGround < 3) {
+        if (fFrontBackScale < 0.0f || m_nOnGround < 3) {
             m_rigidBody.AddRelativeTorque(Vector3.forward * fLeftRightScale * Mathf.Abs(fLeftRightScale) * -m_fWheelieStabilisation, ForceMode.VelocityChange);
         }
 
@@ -839,13 +838,13 @@ public class Player : MonoBehaviour {
         // the steepest uphill contact, so the push follows the climb instead of driving into it.
         // Wheels reporting a zero vector are ignored and the ray's forward is the fallback.
         m_v3ForceForward = m_v3GroundForward;
-        float fLowestAgle = -1000000.0f;
+        float fLowestAngle = -1000000.0f;
         for (int c = 0; c < m_nWheelCount; c++) {
             Vector3 v3GroundForward = m_wheels[c].GetGroundForward();
             if (v3GroundForward.sqrMagnitude > 0.0f) {
                 float fDot = Vector3.Dot(-m_v3Gravity, v3GroundForward);
-                if (fDot > fLowestAgle) {
-                    fLowestAgle = fDot;
+                if (fDot > fLowestAngle) {
+                    fLowestAngle = fDot;
                     m_v3ForceForward = v3GroundForward;
                 }
             }
