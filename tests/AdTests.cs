@@ -3,7 +3,7 @@ using UnityEngine.Advertisements;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 11: the ad trial behind the purchase dialog's Trial button.
+// The ad trial behind the purchase dialog's Trial button.
 public class AdTests
 {
 	const string k_noAd = "No advertisement could be shown.\nTry restarting the game or connecting to the internet.";

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 5: challenges and the rank they raise.
+// Challenges and the rank they raise.
 public class ChallengeTests
 {
 	static void PickChallenge(ChallengeManager.Type eType)

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 16: the frame-rate test of the first runs of an install.
+// The frame-rate test of the first runs of an install.
 public class FrameRateTests
 {
 	static void Frames(int nCount, float fSeconds)

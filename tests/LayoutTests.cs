@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 17: a change of screen size lays the HUD, buttons and camera edges out again.
+// A change of screen size lays the HUD, buttons and camera edges out again.
 public class LayoutTests
 {
 	static Vector3 At(string ui)

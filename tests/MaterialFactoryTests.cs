@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.PostProcessing;
 using Xunit;
 
-// Job 19: the post-processing library's material cache.
+// The post-processing library's material cache.
 public class MaterialFactoryTests
 {
 	[Fact]

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 15: the menu, pause, restart, quit and the link buttons.
+// The menu, pause, restart, quit and the link buttons.
 public class MenuTests
 {
 	static void Escape(Session session)

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 12: Google Play Games sign-in, leaderboards and achievements.
+// Google Play Games sign-in, leaderboards and achievements.
 public class PlayGamesTests
 {
 	const string k_dedicatedDriver = "CggIqfT4wBIQAhAF";

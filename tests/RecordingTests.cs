@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 13: a recording per run, the watch and upload buttons and the recording toggle.
+// A recording per run, the watch and upload buttons and the recording toggle.
 public class RecordingTests
 {
 	static void DriveAndCrash(Session session)

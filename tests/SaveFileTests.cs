@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Job 14's save file: sd.bin as UserData writes and reads it, through the running game.
+// The save file: sd.bin as UserData writes and reads it, through the running game.
 public class SaveFileTests
 {
 	static void SaveScoreAndVolume(Session session)

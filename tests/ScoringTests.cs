@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 4: scoring events and the announcer that shows them.
+// Scoring events and the announcer that shows them.
 public class ScoringTests
 {
 	/// <summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 14: the menu's settings take effect and come back from sd.bin.
+// The menu's settings take effect and come back from sd.bin.
 public class SettingsTests
 {
 	[Fact]

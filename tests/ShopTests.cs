@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 10: purchases and restore, against a store that never takes payment.
+// Purchases and restore, against a store that never takes payment.
 public class ShopTests
 {
 	[Fact]
