@@ -434,12 +434,12 @@ namespace UnityEngine
 		static Vector3 ClosestOnSegment(Vector3 a, Vector3 b, Vector3 p)
 		{
 			Vector3 ab = b - a;
-			float fLength = ab.sqrMagnitude;
-			if (fLength < 1e-20f)
+			float fLengthSquared = ab.sqrMagnitude;
+			if (fLengthSquared < 1e-20f)
 			{
 				return a;
 			}
-			return a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / fLength);
+			return a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / fLengthSquared);
 		}
 
 		static Vector3 ClosestOnEdges(ref Triangle tri, Vector3 p)

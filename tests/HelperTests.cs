@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 18: the visual helpers, each in a scene that holds it.
+// The visual helpers, each in a scene that holds it.
 public class HelperTests
 {
 	[Fact]
@@ -74,7 +74,7 @@ public class HelperTests
 
 		// The light turns about x by as much as the vehicle went round the world.
 		Vector3 after = session.Player.GetPosition();
-		float fTurned = Mathf.Acos(Vector3.Dot(new Vector3(0, before.y, before.z).normalized, new Vector3(0, after.y, after.z).normalized)) * 180.0f / Mathf.PI;
+		float fTurned = Mathf.Acos(Vector3.Dot(new Vector3(0, before.y, before.z).normalized, new Vector3(0, after.y, after.z).normalized)) * Mathf.Rad2Deg;
 		Assert.True(fTurned > 3.0f);
 		Assert.InRange(Quaternion.Angle(lightBefore, light.rotation), fTurned - 0.1f, fTurned + 0.1f);
 

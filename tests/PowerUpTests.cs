@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 6: power-ups, started by the game's public Player calls.
+// Power-ups, started by the game's public Player calls.
 public class PowerUpTests
 {
 	static Rigidbody Body(Session session)
@@ -83,10 +83,10 @@ public class PowerUpTests
 	{
 		using Session session = new Session(3).Drive();
 		session.Run(2.0f);
-		int nGround = FramesInAir(session, 120);
+		int nDriving = FramesInAir(session, 120);
 		session.Player.SetFlyTime(4.0f);
 		int nFlying = FramesInAir(session, 120);
-		Assert.True(nFlying > nGround * 2, "off the ground " + nGround + " " + nFlying);
+		Assert.True(nFlying > nDriving * 2, "off the ground " + nDriving + " " + nFlying);
 
 		Host.KeyDown(KeyCode.D);
 		session.Run(1.0f);

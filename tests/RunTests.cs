@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 1 to 3: start-up and fly-in, placing the vehicle and driving a run, crash and game over.
+// Start-up and fly-in, placing the vehicle and driving a run, crash and game over.
 public class RunTests
 {
 	[Fact]
@@ -90,8 +90,8 @@ public class RunTests
 		Assert.True(session.Player.GetPosition().x > x + 0.1f, "steered right");
 		Assert.Equal(Player.State.Running, session.Player.GetState());
 		Assert.True(int.Parse(score.text) > nScore);
-		Vector3 up = session.Player.GetPosition();
-		Assert.InRange(new Vector3(0, up.y, up.z).magnitude, Scenes.k_fWorldRadius - 0.5f, Scenes.k_fWorldRadius + 1.0f);
+		Vector3 position = session.Player.GetPosition();
+		Assert.InRange(new Vector3(0, position.y, position.z).magnitude, Scenes.k_fWorldRadius - 0.5f, Scenes.k_fWorldRadius + 1.0f);
 	}
 
 	// How far the vehicle drifts in a second of the strongest left wind the game picks, the finger

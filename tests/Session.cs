@@ -162,7 +162,8 @@ public sealed class Session : IDisposable
 	}
 
 	/// <summary>
-	/// Taps the screen's centre, which looks onto the ground, and runs until the run has started.
+	/// Taps just below the screen's centre, which looks onto the ground, and runs until the run
+	/// has started.
 	/// </summary>
 	public void PlaceVehicle()
 	{

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 7 to 9: the living world, choosing a world and choosing a vehicle.
+// The living world, choosing a world and choosing a vehicle.
 public class WorldTests
 {
 	static readonly string[] s_spawnNames = { "Rock", "Arch", "Crystal", "Flower", "Cloud" };
@@ -174,7 +174,7 @@ public class WorldTests
 		session.PlaceVehicle();
 		session.Run(3.0f);
 		Vector3 to = session.Player.GetPosition();
-		float fTurned = Mathf.Acos(Vector3.Dot(new Vector3(0, from.y, from.z).normalized, new Vector3(0, to.y, to.z).normalized)) * 180.0f / Mathf.PI;
+		float fTurned = Mathf.Acos(Vector3.Dot(new Vector3(0, from.y, from.z).normalized, new Vector3(0, to.y, to.z).normalized)) * Mathf.Rad2Deg;
 		Assert.True(fTurned > 30.0f, "drove around");
 		Assert.True(Quaternion.Angle(lightBefore, light.rotation) > 10.0f, "light turned");
 		Assert.InRange((Camera.main.transform.position - to).magnitude, 0.0f, 6.0f);
